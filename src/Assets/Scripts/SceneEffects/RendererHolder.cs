@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class RendererHolder : MonoBehaviour {
+    public enum Tag { MaterialSwap, Opaque, Additive }
+
+    public Tag m_tag;
+
+    public MeshRenderer[] m_renderers;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+using SplineModel;
+
+public class RaceRecorder
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using System;
+
+public class BitMaskAttribute : PropertyAttribute {
+	public Type propType;
+	public BitMaskAttribute( Type aType ){
+		propType = aType;
+	}
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class ReadSceneNames : MonoBehaviour {
+	public string[] scenes;
+}
