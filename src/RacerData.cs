@@ -54,7 +54,7 @@ public class RacerData : MonoBehaviour, IComparable {
 
 	public GameObject m_targetedObjectForWeapon = null;		// Chosen By the AI
 
-	WipeoutPhysics.eRacingLinePos m_racingLinePos = WipeoutPhysics.eRacingLinePos.Centre;		// Which lane the player/AI is in
+	WipeoutPhysics.eRacingLinePos m_racingLinePos = WipeoutPhysics.eRacingLinePos.On;		// Which lane the player/AI is in
 	WipeoutPhysics.eTrackCurve m_trackCurve = WipeoutPhysics.eTrackCurve.Straight;				// Whether track is straight/left curve ahead/right curve ahead
 	WipeoutPhysics.eOvertakeAllowed m_overtakeLeftAllowed = WipeoutPhysics.eOvertakeAllowed.Yes;// Whether AI should try overtaking to left/right
 	WipeoutPhysics.eOvertakeAllowed m_overtakeRightAllowed = WipeoutPhysics.eOvertakeAllowed.Yes;// Whether AI should try overtaking to left/right

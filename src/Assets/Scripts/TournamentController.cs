@@ -536,7 +536,7 @@ public class TournamentController : EventTrigger
         if (evt.IsPurchased == false)                           
         {
             PlayAudio(m_buttonError);                           
-            NeedsToBeBought(evt.IsLocked ? IAPDialogController.DisplayText.NotUnlockedNotPurchased : IAPDialogController.DisplayText.UnlockedNotPurchased); 
+            NeedsToBeBought(evt.IsLocked ? IAPDialogController.DisplayText.LockedAndUnPurchased : IAPDialogController.DisplayText.UnPurchased); 
         }
         else if (evt.IsLocked)                                  
         {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using UnityEngine;
 using System.IO;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// This is where we track what you have unlocked.
@@ -62,6 +61,8 @@ public class UnlockDB
         // Note : 'None' should always be first in the list.
         // These values should not change as there could be 'save games' relying on them.
         None = 0,
+        INVALID_MAX_ID = None,
+        PrefixedTypeMask = m_unlockableType_Mask,
 
         // Base vehicles. Make sure these start at 0x01000000 
         HoverCar_A_ = m_unlockableType_VehicleShell,

@@ -272,8 +272,8 @@ public class RaceController : MonoBehaviour {
 		
 		Debug.Log("Race Controller: Initialised", this);
 		
-		MaterialSwitcher [] material_switchers = FindObjectsOfType<MaterialSwitcher>();
-		foreach(MaterialSwitcher ms in material_switchers) {
+		MaterialSwapper [] material_switchers = FindObjectsOfType<MaterialSwapper>();
+		foreach(MaterialSwapper ms in material_switchers) {
 			ms.AttachToNewLapHandler();
 		}
 	}

@@ -27,7 +27,7 @@ public class RaceInitiator : MonoBehaviour
 
 		string splineDataName = string.Empty;
 
-		if(PersistentData.m_frontEndTrackName != Track.TrackName.Blue_Diamond) {
+		if(PersistentData.m_frontEndTrackName != UnlockDB.UnlockableID.None) {
 			splineDataName = "AI/" + PersistentData.m_frontEndTrackName +
 				"_" + (PersistentData.FrontEndTrackForwardDirection ? "forward" : "reverse");
 		}

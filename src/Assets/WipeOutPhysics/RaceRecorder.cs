@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using SplineModel;
 
 public class RaceRecorder
 {

@@ -3,7 +3,6 @@ using System;
 
 using UnityEngine;
 
-using SplineModel;
 
 public class RaceSplineData : MonoBehaviour
 {

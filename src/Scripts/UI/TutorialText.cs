@@ -116,7 +116,7 @@ public class TutorialText : MonoBehaviour
                     RacerData player = RaceController.m_globalController.GetPlayer1();
 
                     WeaponPad.Mode slotToPutWeaponInto = WeaponManager.GetWeaponMode(m_weaponType);
-                    if(slotToPutWeaponInto == WeaponPad.Mode.THRUST1)
+                    if(slotToPutWeaponInto == WeaponPad.Mode.Offensive)
                     {
                         player.SetPlayersPreferedWeapon(m_weaponType);
                     }

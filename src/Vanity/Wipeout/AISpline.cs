@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.IO;
 
-using WipeoutPhysics;
+using static WipeoutPhysics;
 
 
 [System.Serializable]

@@ -1,7 +1,6 @@
 using UnityEngine;
 
-using WipeoutCollisions;
-using WipeoutPhysics;
+using static WipeoutPhysics;
 
 public class AISplineCursor
 {
@@ -157,8 +156,8 @@ public class AISplineCursor
 		if(m_spline.m_trackCurve!=null && m_spline.m_trackCurve.Length > 0)
 		{
 			tc=m_spline.m_trackCurve[m_seg];
-			otl = (m_spline.m_overtakeLeft[m_seg])?eOvertakeAllowed.Some:eOvertakeAllowed.No;
-			otr = (m_spline.m_overtakeRight[m_seg])?eOvertakeAllowed.Some:eOvertakeAllowed.No;
+			otl = (m_spline.m_overtakeLeft[m_seg])?eOvertakeAllowed.Yes:eOvertakeAllowed.No;
+			otr = (m_spline.m_overtakeRight[m_seg])?eOvertakeAllowed.Yes:eOvertakeAllowed.No;
 		}
 		else
 		{

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.IO;
 
-using WipeoutForever;
-using WipeoutCollisions;
 
 [System.Serializable]
 public class LevelSplineData

@@ -4,7 +4,6 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Analytics;
-using ProBuilder2.Common;
 using UnityEngine.Events;
 
 public class FrontEndController : MonoBehaviour {
@@ -34,6 +33,8 @@ public class FrontEndController : MonoBehaviour {
 		public int			m_vehicleLivery;
 	}
 	public static List<CompetitorData>		m_competitorDefaults;
+	public static float				m_aiAgressionOfficial = 0.5f;
+	public static float				m_assistLevelOfficial = 0.5f;
 
 	public CompletionEvent[]		m_quickRaceEvents;
 	public Unlockable[]				m_unlockables;
@@ -349,7 +350,7 @@ public class FrontEndController : MonoBehaviour {
 		UnlockDB.UnlockableID id = PersistentData.m_lastSelectedWeapon;
 
 		// Valid weapon selected?
-		if (id == UnlockDB.UnlockableID.INVALID_MAX_ID || UnlockDB.GetUnlockTypeById(id) != UnlockDB.UnlockableID.Weapon_) {
+		if (id == UnlockDB.UnlockableID.INVALID_MAX_ID || UnlockDB.GetUnlockTypeById(id) != UnlockDB.m_unlockableType_Weapon) {
 			id = UnlockDB.UnlockableID.Weapon_MachineGun;
 		}
 
@@ -578,7 +579,7 @@ public class FrontEndController : MonoBehaviour {
 	public void SetVehicleShell_HoverCar_Speed_() {}
 
 	public void SetVehicleShell(UnlockDB.UnlockableID s) {
-		if (s == UnlockDB.UnlockableID.INVALID_MAX_ID || UnlockDB.GetUnlockTypeById(s) != UnlockDB.UnlockableID.HoverCar_A_) {
+		if (s == UnlockDB.UnlockableID.INVALID_MAX_ID || UnlockDB.GetUnlockTypeById(s) != UnlockDB.m_unlockableType_VehicleShell) {
 			s = UnlockDB.UnlockableID.HoverCar_A_;
 		}
 

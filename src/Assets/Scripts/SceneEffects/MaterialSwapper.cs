@@ -23,4 +23,9 @@ public class MaterialSwapper : MonoBehaviour {
 
         m_index = (++m_index) % m_textures.Length;
     }
+
+    public void AttachToNewLapHandler()
+    {
+        RaceController.AddNewLapHandler(Apply);
+    }
 }

@@ -171,7 +171,7 @@ public class SmoothFollow_Old : MonoBehaviour
 
 
             Ray ray = new Ray(ray_origin, toTarget);
-            if (otherShip.Physics.Raycast(ray, out hit, len))
+            if (otherShip.Physics.Raycast(ray, ref hit, len))
 			{
 				newPos = ray.origin + ray.direction * (hit.distance - 1.5f);
             }

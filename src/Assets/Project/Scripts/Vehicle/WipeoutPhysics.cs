@@ -898,7 +898,7 @@ public partial class WipeoutPhysics : MonoBehaviour
 		//=======================
 		if (m_followCamera != null)
 		{
-			m_followCamera.m_useUp = (m_allowAGRaycasts != 0) ? SmoothFollow.UpMode.Damp : SmoothFollow.UpMode.Fixed;
+			m_followCamera.m_useUp = (m_allowAGRaycasts != 0) ? SmoothFollow.UpMode.SurfaceUp : SmoothFollow.UpMode.WorldUp;
 			m_followCamera.SetUp(-m_gravityVectorNormalised);
 		}
 
@@ -1424,7 +1424,7 @@ public partial class WipeoutPhysics : MonoBehaviour
 				}
 			}
 
-			if (m_racerData.IsInProcession() && RaceInitiator.m_globalGameMode == GameMode.RaceType.Normal)
+			if (m_racerData.IsInProcession() && RaceInitiator.m_globalGameMode == RaceInitiator.SceneMode.GAME)
 			{
 			    float leftIntensity = Mathf.Clamp(m_speedMPH - 70.0f, 0, 10) / 10;
 			    float rightIntensity = Mathf.Clamp(65f - m_speedMPH, 0, 10) / 10;
