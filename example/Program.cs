@@ -16,6 +16,8 @@ namespace Example
 	{
 		public static void RegisterAll()
 		{
+			s_frames = 0;
+			s_time = 0f;
 			EngineHost.RegisterScene("FrontEnd", FrontEndScene.Build);
 			EngineHost.RegisterScene("Tournament", TournamentScene.Build);
 			foreach (string name in LevelScene.SceneNames)
@@ -55,7 +57,7 @@ namespace Example
 		// ---------------------------------------------------------------- the quick race
 
 		// Loads the front end and goes from the first page it shows (the welcome page on a first start) to the single player page.
-		static FrontEndController StartToSinglePlayer()
+		public static FrontEndController StartToSinglePlayer()
 		{
 			RegisterAll();
 			Say("Loading scene FrontEnd (player data in " + Application.persistentDataPath + ")");
@@ -76,7 +78,7 @@ namespace Example
 			return fe;
 		}
 
-		static bool PlayQuickRace()
+		public static bool PlayQuickRace()
 		{
 			FrontEndController fe = StartToSinglePlayer();
 
@@ -136,7 +138,7 @@ namespace Example
 
 		// The tournament: the map opens on the root event; taps on a locked hex, an unpaid hex and the root event;
 		// Race, ship and livery pages, the race, then back on the map with the stars and unlocks dialogs.
-		static bool PlayTournamentEvent()
+		public static bool PlayTournamentEvent()
 		{
 			FrontEndController fe = StartToSinglePlayer();
 			Tap(fe.m_pageSinglePlayer, "TournamentButton");
@@ -219,7 +221,7 @@ namespace Example
 
 		// A drag on the map as Unity's input module delivers it: press, begin drag, a move each frame, end drag, release
 		// (no click after a drag). The camera glides on and slows down after the finger lifts.
-		static void DragMap(TournamentController tc, Vector2 from, Vector2 to)
+		public static void DragMap(TournamentController tc, Vector2 from, Vector2 to)
 		{
 			Camera cam = UnityEngine.Object.FindObjectOfType<Camera>();
 			Vector3 before = cam.transform.position;
@@ -249,7 +251,7 @@ namespace Example
 
 		// A tap on the map as Unity's input module delivers it to the TournamentController (an EventTrigger):
 		// press, release and click at the hex's place on the screen.
-		static void TapMap(TournamentController tc, CompletionEvent hex)
+		public static void TapMap(TournamentController tc, CompletionEvent hex)
 		{
 			Camera cam = UnityEngine.Object.FindObjectOfType<Camera>();
 			Vector3 p = cam.WorldToScreenPoint(hex.transform.position);
@@ -265,7 +267,7 @@ namespace Example
 			Step(12);
 		}
 
-		static bool Race()
+		public static bool Race()
 		{
 			RaceController rc = RaceController.m_globalController;
 			UIController ui = UnityEngine.Object.FindObjectOfType<UIController>();
@@ -318,7 +320,7 @@ namespace Example
 			return true;
 		}
 
-		static bool BackToFrontEnd()
+		public static bool BackToFrontEnd()
 		{
 			UIController ui = UnityEngine.Object.FindObjectOfType<UIController>();
 			Tap(ui.m_exitButton.GetComponent<Button>());
@@ -332,7 +334,7 @@ namespace Example
 
 		// A touch at the top middle of the thrust panel: the screen point whose place in the panel, as the game
 		// normalises it (x / width * 2, y / height * 2), is (0, 0.8).
-		static Touch ThrustTouch()
+		public static Touch ThrustTouch()
 		{
 			RectTransform panel = GameObject.Find("RightJoystickPanel").GetComponent<RectTransform>();
 			Canvas canvas = GameObject.Find("InGameUI").GetComponent<Canvas>();
@@ -353,7 +355,7 @@ namespace Example
 			return t;
 		}
 
-		static void Tap(GameObject page, string buttonName)
+		public static void Tap(GameObject page, string buttonName)
 		{
 			Button b = Array.Find(page.GetComponentsInChildren<Button>(true), x => x.name == buttonName);
 			if (b == null)
@@ -361,7 +363,7 @@ namespace Example
 			Tap(b);
 		}
 
-		static void Tap(Button b)
+		public static void Tap(Button b)
 		{
 			Say("Tap: " + b.name + " \"" + Ui.Label(b) + "\"");
 			b.onClick.Invoke();
@@ -370,7 +372,7 @@ namespace Example
 
 		// ---------------------------------------------------------------- frames and prints
 
-		static void Step(int n = 1)
+		public static void Step(int n = 1)
 		{
 			for (int i = 0; i < n; i++)
 			{
@@ -384,7 +386,7 @@ namespace Example
 			}
 		}
 
-		static void WaitUntil(Func<bool> done, float seconds, string what, bool required = true)
+		public static void WaitUntil(Func<bool> done, float seconds, string what, bool required = true)
 		{
 			float end = s_time + seconds;
 			while (!done())
@@ -405,13 +407,13 @@ namespace Example
 			Console.WriteLine("[" + s_time.ToString("0.00").PadLeft(7) + "s] " + s);
 		}
 
-		static string TextOf(GameObject go)
+		public static string TextOf(GameObject go)
 		{
 			Text t = go != null ? go.GetComponent<Text>() : null;
 			return t != null ? t.text : "";
 		}
 
-		static GameObject ActivePage()
+		public static GameObject ActivePage()
 		{
 			FrontEndController fe = UnityEngine.Object.FindObjectOfType<FrontEndController>();
 			if (fe == null)

@@ -301,7 +301,7 @@ namespace UnityEngine
 		public bool isVisible { get { return m_enabled && gameObject != null && gameObject.activeInHierarchy; } }
 
 		// The first material, copied for this renderer the first time it is read (as the engine does), so changes
-		// through it touch this renderer only. A material assigned here is used as it is.
+		// through it touch this renderer only. A material assigned here may be shared, so it is copied when next read.
 		public Material material
 		{
 			get
@@ -319,7 +319,7 @@ namespace UnityEngine
 			}
 			set
 			{
-				SetSlot0(value, true);
+				SetSlot0(value, false);
 			}
 		}
 
