@@ -541,7 +541,6 @@ namespace UnityEngine
 	{
 		public const int IgnoreRaycastLayer = 1 << 2;
 		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-		public const int AllLayers = ~0;
 
 		static Vector3 s_gravity = new Vector3(0f, -9.81f, 0f);
 		public static Vector3 gravity { get { return s_gravity; } set { s_gravity = value; } }
@@ -579,13 +578,9 @@ namespace UnityEngine
 			return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
 		}
 
-		// Nearest hit among active enabled non-trigger colliders whose layer is in the mask (triggers are not hit: see README).
+		// Nearest hit among active enabled colliders whose layer is in the mask. Triggers are not hit (Unity hits them by
+		// default), so the hover and glow rays never stop on a pad or camera trigger volume.
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
-		{
-			s_rw.Start(); s_rays++;
-			try { return RaycastX(origin, direction, out hitInfo, maxDistance, layerMask); } finally { s_rw.Stop(); }
-		}
-		static bool RaycastX(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
 			hitInfo = new RaycastHit();
 			float len = direction.magnitude;
@@ -910,15 +905,7 @@ namespace UnityEngine
 		}
 
 		// Called by the frame loop at each fixed step: integrate the bodies, find contacts, push out, send messages.
-		internal static System.Diagnostics.Stopwatch s_sw = new System.Diagnostics.Stopwatch(), s_rw = new System.Diagnostics.Stopwatch();
-		internal static int s_steps, s_rays;
 		internal static void Simulate(float dt)
-		{
-			s_sw.Start(); s_steps++;
-			try { SimulateX(dt); } finally { s_sw.Stop(); }
-			if (s_steps % 500 == 0) { System.Console.WriteLine("PHYS steps=" + s_steps + " sim=" + s_sw.ElapsedMilliseconds + "ms rays=" + s_rays + " ray=" + s_rw.ElapsedMilliseconds + "ms entries=" + s_entries.Count + " dyn=" + s_dynamic.Count); }
-		}
-		static void SimulateX(float dt)
 		{
 			s_bodies.Clear();
 			foreach (Rigidbody rb in s_rigidbodies.Get())
