@@ -236,7 +236,7 @@ namespace Example
 				GameObject go = b.gameObject;
 				b.onClick.AddListener(() => fe.SetVehicleShell(id));
 				b.onClick.AddListener(() => fe.SetVehicleStatsPage(index));
-				b.onClick.AddListener(() => shipHighlight.AssignTo(go, false));
+				b.onClick.AddListener(() => shipHighlight.AssignTo(go));
 
 				GameObject s = Ui.Panel("ShipStats_" + id, stats, 1080f, 400f, 300f, 400f);
 				Ui.Text("Name", s.transform, 1080f, 560f, 280f, 40f, UnlockDB.GetItem(id).displayName);
@@ -260,7 +260,7 @@ namespace Example
 				b.image.sprite = Resources.Load<Sprite>(UnlockDB.GetItem(id).GetThumbnailPath());
 				GameObject go = b.gameObject;
 				b.onClick.AddListener(() => fe.SetVehicleWeapons(id));
-				b.onClick.AddListener(() => weaponHighlight.AssignTo(go, false));
+				b.onClick.AddListener(() => weaponHighlight.AssignTo(go));
 			}
 
 			Ui.Button("BackButton", t, 120f, 40f, 180f, 50f, "Back", fe.Back);
@@ -287,7 +287,7 @@ namespace Example
 				icon.m_unlockId = first[i];
 				GameObject go = b.gameObject;
 				b.onClick.AddListener(() => fe.SetVehicleLivery(icon.m_liveryId));
-				b.onClick.AddListener(() => highlight.AssignTo(go, false));
+				b.onClick.AddListener(() => highlight.AssignTo(go));
 				fe.m_liveryIcons[i] = icon;
 			}
 
@@ -314,7 +314,7 @@ namespace Example
 				Unlockable u = UnlockableButton<Unlockable>("QuickRace_" + Levels[i], tracks, 220f, y, 320f, 56f, string.Empty, out b);
 				u.m_unlockId = Levels[i];
 				GameObject go = b.gameObject;
-				b.onClick.AddListener(() => highlight.AssignTo(go, false));
+				b.onClick.AddListener(() => highlight.AssignTo(go));
 				fe.m_quickRaceEvents[i] = QuickRaceEvent(go, Levels[i]);
 			}
 

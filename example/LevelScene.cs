@@ -1,6 +1,6 @@
 // The race level scene, built in code as the Unity editor's level scene would hold it: the plain circular track
 // (floor, walls, start grid, pads), the objects the race scripts find (TrackFollowerHelper, RaceInitiator,
-// RaceConfigurer, UIController and the InGameUI canvas, GameCamera, WeaponManager, StartCamera). Every level
+// RaceConfigurer, UIController and the InGameUI canvas, GameCamera, WeaponManager, StartCamera, a ReplayCamera zone, a trackside billboard). Every level
 // scene name is built by this one builder on the same track.
 using UnityEngine;
 using UnityEngine.UI;
@@ -59,6 +59,8 @@ namespace Example
 			BuildGameCamera();
 			BuildWeaponManager();
 			BuildStartCamera();
+			BuildReplayCamera();
+			BuildTrackside();
 			BuildRaceConfigurer();
 
 			GameObject initiatorGo = Root("RaceInitiator");
@@ -89,6 +91,9 @@ namespace Example
 			PhysicMaterial wallMat = PhysMat("Wall");
 			Wall(walls.transform, "WallInner", Radius - HalfWidth - 0.5f, wallMat);
 			Wall(walls.transform, "WallOuter", Radius + HalfWidth + 0.5f, wallMat);
+
+			// The level's ambient sound: a looped clip (AmbientAudio brings its AudioSource).
+			Root("AmbientAudio").AddComponent<AmbientAudio>().m_clip = Clip("Ambience", 2f, 55f, 0.05f);
 		}
 
 		static void Wall(Transform parent, string name, float r, PhysicMaterial mat)
@@ -165,6 +170,15 @@ namespace Example
 			GameObject[] items = new GameObject[modes.Length];
 			for (int i = 0; i < modes.Length; i++)
 				items[i] = Go("levelspecific_" + modes[i], parent.transform);
+			// Target practice: floating targets a little outside the racing line, where a gun fired along the line reaches.
+			for (int i = 0; i < 8; i++)
+			{
+				float a = 0.6f + 0.7f * i;
+				GameObject target = At(Go("Target_" + i, items[3].transform), new Vector3(124f * Mathf.Cos(a), 1f, 124f * Mathf.Sin(a)));
+				target.AddComponent<Rigidbody>().useGravity = false;
+				target.AddComponent<SphereCollider>().radius = 2f;
+				target.AddComponent<TargetPractice>();
+			}
 			return items;
 		}
 
@@ -239,6 +253,13 @@ namespace Example
 				Ui<Image>("WeaponCounter3Shot_0", h, 1150f, 340f, 20f, 20f).gameObject,
 				Ui<Image>("WeaponCounter3Shot_1", h, 1180f, 340f, 20f, 20f).gameObject,
 				Ui<Image>("WeaponCounter3Shot_2", h, 1210f, 340f, 20f, 20f).gameObject };
+			// The missile reticle: it fades in over the target while its side marks close in.
+			Image reticleImage = Ui<Image>("Reticle", h, 640f, 360f, 80f, 80f);
+			Reticle reticle = reticleImage.gameObject.AddComponent<Reticle>();
+			reticle.m_leftImage = Ui<Image>("ReticleLeft", reticleImage.transform, 600f, 360f, 20f, 80f);
+			reticle.m_rightImage = Ui<Image>("ReticleRight", reticleImage.transform, 680f, 360f, 20f, 80f);
+			reticle.m_alpha = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+			reticle.m_xPos = new AnimationCurve(new Keyframe(0f, 80f), new Keyframe(1f, 40f));
 
 			// Position markers: the first (top) is the template cloned for every racer, the last (bottom) ends the bar.
 			Transform markers = UiRect("PositionMarkers", h, 40f, 450f, 40f, 300f);
@@ -346,7 +367,23 @@ namespace Example
 			advance.onClick.AddListener(ui.OnButtonClick_Advance);
 			exit.onClick.AddListener(ui.OnButtonClick_Exit);
 			resetToTrack.onClick.AddListener(ui.OnButtonClick_ResetToTrack);
+			// The in-race menu (the editor's listeners may name the controller's private handlers).
+			inGameMenu.onClick.AddListener(Handler(ui, "OnButtonClick_MainMenu"));
+			UiButton("ResumeButton", menu.transform, 640f, 580f, 240f, 50f, "Resume").onClick.AddListener(Handler(ui, "OnButtonClick_BackToGame"));
+			UiButton("RestartButton", menu.transform, 640f, 520f, 240f, 50f, "Restart").onClick.AddListener(Handler(ui, "OnButtonClick_RestartRace"));
+			UiButton("CameraButton", menu.transform, 640f, 460f, 240f, 50f, "Change camera").onClick.AddListener(ui.OnButtonClick_ChangeCamera);
+			UiButton("DebugButton", menu.transform, 640f, 280f, 240f, 50f, "Debug").onClick.AddListener(Handler(ui, "OnButtonClick_DebugOptions"));
+			UiButton("MenuExitButton", menu.transform, 640f, 220f, 240f, 50f, "Exit").onClick.AddListener(ui.OnButtonClick_Exit);
+			UiButton("LevelsButton", debug.transform, 640f, 160f, 240f, 50f, "Levels").onClick.AddListener(Handler(ui, "OnButtonClick_Levels"));
+			UiButton("BackButton", debug.transform, 640f, 100f, 240f, 50f, "Back").onClick.AddListener(Handler(ui, "OnButtonClick_BackToGame"));
+			music.onValueChanged.AddListener(ui.OnMusicVolumeChanged);
+			sfx.onValueChanged.AddListener(ui.OnSfxVolumeChanged);
 			return ui;
+		}
+
+		static UnityEngine.Events.UnityAction Handler(object target, string method)
+		{
+			return (UnityEngine.Events.UnityAction)System.Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), target, method);
 		}
 
 		static ThrustBar Bar(string name, Transform parent, float x, float y)
@@ -411,6 +448,48 @@ namespace Example
 			float[] lookAngles = { 0f, -0.2f, -0.4f };
 			for (int i = 0; i < lookAngles.Length; i++)
 				At(Go("CP" + i, look.transform), PointAt(lookAngles[i], 1f));
+		}
+
+		// A replay camera zone a quarter lap after the finish line (driving along -x there): a trigger box 40 m long,
+		// the camera dollying along its "Pos" spline beside the track by the player's progress through the zone,
+		// looking at the player.
+		static void BuildReplayCamera()
+		{
+			float a = 0.5f * Mathf.PI;
+			GameObject go = Root("ReplayCamera_0");
+			At(go, PointAt(a, 5f), Quaternion.LookRotation(DrivingForward(a, true), Vector3.up));
+			Box(go, Vector3.zero, new Vector3(2f * HalfWidth, 10f, 40f), null, true);
+			ReplayCamera rc = go.AddComponent<ReplayCamera>();
+			rc.m_positionMode = ReplayCamera.PositionMode.Spline_Player;
+			rc.m_targetMode = ReplayCamera.TargetMode.Player;
+			Go<Camera>("ReplayCameraView", go.transform);
+
+			CurvySpline pos = Go<CurvySpline>("Spline_Pos", go.transform);
+			pos.Interpolation = CurvyInterpolation.Linear;
+			Local(Go("CP0", pos.transform), new Vector3(HalfWidth + 4f, 3f, -20f));
+			Local(Go("CP1", pos.transform), new Vector3(HalfWidth + 4f, 3f, 20f));
+		}
+
+		// A trackside billboard beside the finish straight: lit by the track's lights, its picture changed at every lap.
+		static void BuildTrackside()
+		{
+			float a = 0.1f;
+			GameObject go = Root("Billboard");
+			float r = Radius + HalfWidth + 3f;
+			At(go, new Vector3(r * Mathf.Cos(a), 4f, r * Mathf.Sin(a)));
+			MeshRenderer screen = MeshChild("BillboardScreen", go.transform, "Billboard");
+			go.AddComponent<TrackLightable>();
+			RendererHolder holder = go.AddComponent<RendererHolder>();
+			holder.m_tag = RendererHolder.Tag.MaterialSwap;
+			holder.m_renderers = new MeshRenderer[] { screen };
+			MaterialSwapper swapper = go.AddComponent<MaterialSwapper>();
+			swapper.m_renderers = holder;
+			swapper.m_textures = new Texture2D[3];
+			for (int i = 0; i < swapper.m_textures.Length; i++)
+			{
+				swapper.m_textures[i] = new Texture2D(64, 32);
+				swapper.m_textures[i].name = "BillboardPicture" + i;
+			}
 		}
 
 		static void BuildWeaponManager()

@@ -73,6 +73,15 @@ namespace Example
 			Mount("WeaponPoint_Missile", t, WeaponMount.Type.Missile, new Vector3(0f, 0.3f, HalfLength + 0.2f), Quaternion.identity);
 			Mount("WeaponPoint_Mine", t, WeaponMount.Type.Mine, new Vector3(0f, 0f, -HalfLength - 0.5f), Quaternion.Euler(0f, 180f, 0f));
 
+			// The fly-by zone: a trigger sphere round the ship that plays a passing weapon's fly-by clip.
+			GameObject flyby = Go("WeaponFlyBy", t);
+			SphereCollider flybyZone = flyby.AddComponent<SphereCollider>();
+			flybyZone.isTrigger = true;
+			flybyZone.radius = 5f;
+			WeaponFlyBy flybyCmp = flyby.AddComponent<WeaponFlyBy>();
+			flybyCmp.m_audioSource = flyby.GetComponent<AudioSource>();
+			flybyCmp.m_thisCollider = flybyZone;
+
 			Go<ReflectionProbe>("ReflectionProbe", t);
 
 			// Extra cameras RacerData cycles through (the follow camera is appended by the game).
@@ -87,6 +96,10 @@ namespace Example
 			boost.SetActive(false);
 			ParticleSystem jet = Local(Go("EngineJet", t), new Vector3(0f, 0f, -HalfLength)).AddComponent<ParticleSystem>();
 			Projector shadow = Local(Go("Shadow", t), new Vector3(0f, 2f, 0f), Quaternion.Euler(90f, 0f, 0f)).AddComponent<Projector>();
+			LODProjector shadowLod = shadow.gameObject.AddComponent<LODProjector>();
+			// The raycast glow under the engine (the debug menu switches it on instead of the projector): looks down.
+			EngineGlowRaycaster glow = Local(Go("EngineGlow", t), new Vector3(0f, 0f, -HalfLength), Quaternion.Euler(90f, 0f, 0f)).AddComponent<EngineGlowRaycaster>();
+			glow.m_quad = MeshChild("EngineGlowQuad", glow.transform, "EngineGlow").gameObject;
 			GameObject replayGroup = Go("ReplayCameraGroup", t);
 
 			// Audio: engine synth on the root (its AudioSource feeds OnAudioFilterRead), clip player and scrape synth on children.
@@ -115,7 +128,8 @@ namespace Example
 			physics.m_speedBoostEffects = new EffectTimer[] { boostTimer };
 			physics.m_engineJetParticleSystems = new ParticleSystem[] { jet };
 			physics.m_projectorBasedShadows = new Projector[] { shadow };
-			physics.m_raycastBasedShadows = new EngineGlowRaycaster[0];
+			physics.m_raycastBasedShadows = new EngineGlowRaycaster[] { glow };
+			shadowLod.m_parentController = physics;
 			physics.m_cameraEffectedRenderers = new GameObject[] { canopy };
 			physics.m_replayCameraGroup = replayGroup;
 			physics.m_clipPlayer = clipPlayer;
@@ -135,7 +149,10 @@ namespace Example
 		{
 			WeaponMount m = Local(Go(name, parent), pos, rot).AddComponent<WeaponMount>();
 			m.m_type = type;
-			m.m_triggerable = new EffectTimer[0];
+			// The muzzle flash shown when the mount fires.
+			GameObject flash = Go("MuzzleFlash", m.transform);
+			m.m_triggerable = new EffectTimer[] { flash.AddComponent<EffectTimer>() };
+			flash.SetActive(false);
 		}
 
 		static AnimationCurve Curve(float t0, float v0, float t1, float v1)
@@ -201,7 +218,13 @@ namespace Example
 
 		public static GameObject Bullet() { return Projectile<Bullet>("Bullet", 0.15f, 200f, 0.5f, "BulletFire"); }
 		public static GameObject HeavyBullet() { return Projectile<Bullet>("HeavyBullet", 0.25f, 150f, 0.5f, "HeavyBulletFire"); }
-		public static GameObject Missile() { return Projectile<Missile>("Missile", 0.3f, 60f, 1f, "MissileFire"); }
+		// The missile's body has air drag, so its flight follows its nose as it turns to the target.
+		public static GameObject Missile()
+		{
+			GameObject go = Projectile<Missile>("Missile", 0.3f, 60f, 1f, "MissileFire");
+			go.GetComponent<Rigidbody>().drag = 3f;
+			return go;
+		}
 		public static GameObject Mine() { return Projectile<Mine>("Mine", 0.5f, 0f, 0f, "MineDrop"); }
 
 		public static GameObject Trail(string name)

@@ -205,7 +205,7 @@ public class SmoothFollow : MonoBehaviour
         {
             m_shakeTimer = -1;
         }
-        return true;
+        return m_shakeTimer >= 0;
     }
 
     void GetShake(out Vector3 position, out Vector3 target)

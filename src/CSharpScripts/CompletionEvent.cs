@@ -204,9 +204,6 @@ public class CompletionEvent : MonoBehaviour {
 			if (m_isLocked || m_parentGroup.IsLocked || !isPurchased)
 			{
 				m_icon.material = instance.m_completionEventLocked;
-				m_star1.gameObject.SetActive(false);
-				m_star2.gameObject.SetActive(false);
-				m_star3.gameObject.SetActive(false);
 
 				int flags = 0;
 				flags |= m_isLocked ? 1 : 0;
@@ -230,6 +227,9 @@ public class CompletionEvent : MonoBehaviour {
 						SetIcon(m_icon_lockedNeedsPurchase);
 					}break;
 				}
+				m_star1.gameObject.SetActive(false);
+				m_star2.gameObject.SetActive(false);
+				m_star3.gameObject.SetActive(false);
 			}
 			else
 			{

@@ -335,6 +335,8 @@ namespace UnityEngine
 				if (mb != null && mb.enabled && s_firstSource.ContainsKey(mb.gameObject) && FilterMethod(mb.GetType()) != null)
 					s_filters.Add(mb);
 			}
+			// the filters of one object form a chain, in component order: each gets the buffer the previous one wrote
+			Dictionary<GameObject, float[]> chain = new Dictionary<GameObject, float[]>();
 			foreach (MonoBehaviour mb in s_filters)
 			{
 				if (mb == null || !mb.enabled)
@@ -342,9 +344,14 @@ namespace UnityEngine
 				AudioSource src;
 				if (!s_firstSource.TryGetValue(mb.gameObject, out src))
 					continue;
-				float[] data = new float[n * OutputChannels];
-				if (src != null)
-					src.FillFrame(data, n);
+				float[] data;
+				if (!chain.TryGetValue(mb.gameObject, out data))
+				{
+					data = new float[n * OutputChannels];
+					if (src != null)
+						src.FillFrame(data, n);
+					chain[mb.gameObject] = data;
+				}
 				Messages.Call(mb, FilterMethod(mb.GetType()), new object[] { data, OutputChannels });
 			}
 		}

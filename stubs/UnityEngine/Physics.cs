@@ -558,6 +558,13 @@ namespace UnityEngine
 			else s_ignored.Remove(key);
 		}
 
+		public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
+		{
+			if (collider1 == null || collider2 == null)
+				return false;
+			return s_ignored.Contains(PairKey(collider1, collider2));
+		}
+
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
 		{
 			return Raycast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers);

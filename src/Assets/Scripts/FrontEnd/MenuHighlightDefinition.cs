@@ -17,6 +17,14 @@ public class MenuHighlightDefinition : MonoBehaviour {
 		}
 	}
 
+	// A tap on an item (the button's one-argument call): the highlight follows it only when it may be chosen,
+	// as its Unlockable shows (no padlock or purchase icon).
+	public void AssignTo(GameObject target) {
+		if (target.GetComponent<Unlockable>().UnlockableIsUnLocked()) {
+			AssignTo(target, false);
+		}
+	}
+
 	void Update() {
 		if (m_target != null) {
 			transform.position = Vector3.Lerp(transform.position, m_target.transform.position, Mathf.Clamp01(m_moveSpeed * Time.deltaTime));

@@ -91,7 +91,7 @@ public class UILineRenderer : Graphic
     {
         Points[next] = f;
         next = (next + 1) % Points.Length;
-        start = (next + 1) % Points.Length;
+        start = next;
         SetAllDirty();
 
         if (f < fmin)

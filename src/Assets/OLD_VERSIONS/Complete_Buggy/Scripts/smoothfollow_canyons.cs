@@ -315,7 +315,7 @@ public class SmoothFollow_Old : MonoBehaviour
 		{
 			m_shakeTimer = -1;
 		}
-		return true;
+		return m_shakeTimer >= 0;
 	}
 	void GetShake(out Vector3 position, out Vector3 target)
 	{

@@ -399,7 +399,7 @@ public partial class WipeoutPhysics : MonoBehaviour
 	public WeaponManager.WeaponType CurrentActiveWeapon()
 	{
 		//if weapon pickup is active use the machine gun, otherwise they get priority
-		return m_racerData.IsDefensiveWeapon() ? WeaponManager.WeaponType.MachineGun : GetPlayersPreferedWeapon();
+		return m_racerData.IsDefensiveWeapon() ? WeaponManager.WeaponType.Mine : GetPlayersPreferedWeapon();
 	}	
 
 	public WeaponManager.WeaponType GetPlayersPreferedWeapon()
