@@ -64,8 +64,6 @@ namespace UnityEngine
 
 		public int length { get { return m_keys.Length; } }
 
-		public Keyframe this[int index] { get { return m_keys[index]; } }
-
 		void SetKeys(Keyframe[] keys)
 		{
 			m_keys = keys != null ? (Keyframe[])keys.Clone() : new Keyframe[0];
@@ -81,27 +79,6 @@ namespace UnityEngine
 				}
 				m_keys[j + 1] = k;
 			}
-		}
-
-		public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
-
-		public int AddKey(Keyframe key)
-		{
-			for (int i = 0; i < m_keys.Length; i++)
-			{
-				if (m_keys[i].time == key.time)
-					return -1;
-			}
-			Keyframe[] k = new Keyframe[m_keys.Length + 1];
-			Array.Copy(m_keys, k, m_keys.Length);
-			k[m_keys.Length] = key;
-			SetKeys(k);
-			for (int i = 0; i < m_keys.Length; i++)
-			{
-				if (m_keys[i].time == key.time)
-					return i;
-			}
-			return -1;
 		}
 
 		public float Evaluate(float time)

@@ -133,7 +133,6 @@ namespace UnityEngine
 			}
 		}
 		public float volume { get { return m_volume; } set { m_volume = Math.Clamp(value, 0f, 1f); } }
-		public float pitch { get { return m_pitch; } set { m_pitch = value; } }
 		public bool loop { get { return m_loop; } set { m_loop = value; } }
 		public bool playOnAwake { get { return m_playOnAwake; } set { m_playOnAwake = value; } }
 		public float spatialBlend { get { return m_spatialBlend; } set { m_spatialBlend = Math.Clamp(value, 0f, 1f); } }
@@ -365,7 +364,6 @@ namespace UnityEngine.Audio
 	{
 		readonly Dictionary<string, float> m_values = new Dictionary<string, float>();
 
-		public AudioMixer() { }
 		public AudioMixer(string name) { this.name = name; }
 
 		public bool SetFloat(string name, float value)
@@ -384,11 +382,5 @@ namespace UnityEngine.Audio
 
 	public class AudioMixerGroup : Object
 	{
-		AudioMixer m_audioMixer;
-
-		public AudioMixerGroup() { }
-		public AudioMixerGroup(AudioMixer mixer, string name) { m_audioMixer = mixer; this.name = name; }
-
-		public AudioMixer audioMixer { get { return m_audioMixer; } }
 	}
 }

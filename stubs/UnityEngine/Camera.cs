@@ -30,25 +30,9 @@ namespace UnityEngine
 		public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0f);
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public RenderTexture targetTexture { get; set; }
-		public float depth { get; set; }
-		public int cullingMask { get; set; } = -1;
 
 		// The camera being rendered: set only while Render() runs, null otherwise (as in the engine outside rendering).
 		public static Camera current { get { return s_current; } }
-
-		// The first enabled camera tagged "MainCamera" on an active object.
-		public static Camera main
-		{
-			get
-			{
-				foreach (Camera c in FindObjectsOfType<Camera>())
-				{
-					if (c.enabled && c.tag == "MainCamera")
-						return c;
-				}
-				return null;
-			}
-		}
 
 		public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
 		public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
@@ -65,16 +49,12 @@ namespace UnityEngine
 			set { m_aspect = value; }
 		}
 
-		public void ResetAspect() { m_aspect = -1f; }
-
 		// Computed from fieldOfView, aspect and the clip planes until a matrix is set.
 		public Matrix4x4 projectionMatrix
 		{
 			get { return m_customProjection ? m_projection : Matrix4x4.Perspective(m_fieldOfView, aspect, m_near, m_far); }
 			set { m_projection = value; m_customProjection = true; }
 		}
-
-		public void ResetProjectionMatrix() { m_customProjection = false; }
 
 		// World to view space: the view space looks down -Z (as the engine's), so the camera's +Z forward maps to -Z.
 		public Matrix4x4 worldToCameraMatrix
@@ -85,8 +65,6 @@ namespace UnityEngine
 				return flip * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
 			}
 		}
-
-		public Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }
 
 		public void Render()
 		{
@@ -113,27 +91,6 @@ namespace UnityEngine
 			return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
 		}
 
-		public Vector3 ViewportToScreenPoint(Vector3 position)
-		{
-			return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
-		}
-
-		public Vector3 ScreenToViewportPoint(Vector3 position)
-		{
-			return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
-		}
-
-		// The world point at the screen point, z units in front of the camera.
-		public Vector3 ScreenToWorldPoint(Vector3 position)
-		{
-			Ray r = ScreenPointToRay(position);
-			Vector3 fwd = transform.rotation * Vector3.forward;
-			float along = Vector3.Dot(r.direction, fwd);
-			if (Math.Abs(along) < 1e-6f)
-				return r.origin;
-			return r.origin + r.direction * ((position.z - Vector3.Dot(r.origin - transform.position, fwd)) / along);
-		}
-
 		// The ray from the near plane through the screen point (pixels from the bottom left).
 		public Ray ScreenPointToRay(Vector3 position)
 		{
@@ -148,11 +105,6 @@ namespace UnityEngine
 			pn /= wn;
 			pf /= wf;
 			return new Ray(pn, pf - pn);
-		}
-
-		public Ray ViewportPointToRay(Vector3 position)
-		{
-			return ScreenPointToRay(ViewportToScreenPoint(position));
 		}
 
 		internal static void ResetState() { s_current = null; }

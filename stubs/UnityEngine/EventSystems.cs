@@ -12,12 +12,6 @@ namespace UnityEngine.EventSystems
 		protected UIBehaviour()
 		{
 		}
-
-		// Enabled and on an object active in the hierarchy.
-		public virtual bool IsActive()
-		{
-			return enabled && gameObject.activeInHierarchy;
-		}
 	}
 
 	public class EventSystem : UIBehaviour
@@ -55,19 +49,9 @@ namespace UnityEngine.EventSystems
 	{
 		protected bool m_Used;
 
-		public virtual void Reset()
-		{
-			m_Used = false;
-		}
-
 		public virtual void Use()
 		{
 			m_Used = true;
-		}
-
-		public virtual bool used
-		{
-			get { return m_Used; }
 		}
 	}
 
@@ -84,13 +68,8 @@ namespace UnityEngine.EventSystems
 		{
 		}
 
-		public int pointerId { get; set; }
-
 		// Current screen position of the pointer, in pixels.
 		public Vector2 position { get; set; }
-
-		// Movement since the last event.
-		public Vector2 delta { get; set; }
 
 		// Screen position where the press began.
 		public Vector2 pressPosition { get; set; }

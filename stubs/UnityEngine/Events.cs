@@ -28,29 +28,10 @@ namespace UnityEngine.Events
 			m_Calls.Add(call);
 		}
 
-		internal void RemoveCall(Delegate call)
-		{
-			if (m_Calls == null || call == null)
-				return;
-			m_Calls.Remove(call);
-		}
-
 		// The listeners as they stand when an Invoke starts: a listener added or removed during the call takes effect next time.
 		internal Delegate[] Snapshot()
 		{
 			return m_Calls == null ? Array.Empty<Delegate>() : m_Calls.ToArray();
-		}
-
-		public void RemoveAllListeners()
-		{
-			if (m_Calls != null)
-				m_Calls.Clear();
-		}
-
-		// How many listeners are attached (for the host and tests).
-		internal int ListenerCount
-		{
-			get { return m_Calls == null ? 0 : m_Calls.Count; }
 		}
 	}
 
@@ -64,11 +45,6 @@ namespace UnityEngine.Events
 		public void AddListener(UnityAction call)
 		{
 			AddCall(call);
-		}
-
-		public void RemoveListener(UnityAction call)
-		{
-			RemoveCall(call);
 		}
 
 		public void Invoke()
@@ -88,11 +64,6 @@ namespace UnityEngine.Events
 		public void AddListener(UnityAction<T0> call)
 		{
 			AddCall(call);
-		}
-
-		public void RemoveListener(UnityAction<T0> call)
-		{
-			RemoveCall(call);
 		}
 
 		public void Invoke(T0 arg0)

@@ -27,10 +27,6 @@ namespace UnityEngine
 		int m_activeVersion = -1;
 		bool m_activeCached;
 
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string name) : this(name, false, true)
 		{
 		}

@@ -5,8 +5,6 @@ namespace UnityEngine
 	{
 		static readonly string[] s_names = new string[32];
 
-		int m_Mask;
-
 		static LayerMask()
 		{
 			s_names[0] = "Default";
@@ -15,24 +13,6 @@ namespace UnityEngine
 			s_names[4] = "Water";
 			s_names[5] = "UI";
 			s_names[8] = "Track_Layer";
-		}
-
-		public int value
-		{
-			get { return m_Mask; }
-			set { m_Mask = value; }
-		}
-
-		public static implicit operator int(LayerMask mask)
-		{
-			return mask.m_Mask;
-		}
-
-		public static implicit operator LayerMask(int intVal)
-		{
-			LayerMask m;
-			m.m_Mask = intVal;
-			return m;
 		}
 
 		public static int NameToLayer(string layerName)

@@ -105,7 +105,6 @@ namespace UnityEngine
 		public float mass { get { return m_mass; } set { m_mass = Math.Max(value, 1e-7f); } }
 		public bool useGravity { get { return m_useGravity; } set { m_useGravity = value; } }
 		public float drag { get { return m_drag; } set { m_drag = Math.Max(0f, value); } }
-		public float angularDrag { get { return m_angularDrag; } set { m_angularDrag = Math.Max(0f, value); } }
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public Vector3 centerOfMass { get { return m_centerOfMass; } set { m_centerOfMass = value; } }
 		public Vector3 inertiaTensor
@@ -248,8 +247,6 @@ namespace UnityEngine
 
 		public Vector3 Axis(int i) { return i == 0 ? a0 : (i == 1 ? a1 : a2); }
 		public float Ext(int i) { return i == 0 ? e.x : (i == 1 ? e.y : e.z); }
-
-		public void Move(Vector3 d) { c += d; min += d; max += d; }
 	}
 
 	public class Collider : Component
@@ -272,7 +269,6 @@ namespace UnityEngine
 			}
 			set { m_material = value; }
 		}
-		public PhysicMaterial sharedMaterial { get { return m_material; } set { m_material = value; } }
 
 		// the nearest Rigidbody on this object or above it
 		public Rigidbody attachedRigidbody
@@ -543,7 +539,6 @@ namespace UnityEngine
 		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
 
 		static Vector3 s_gravity = new Vector3(0f, -9.81f, 0f);
-		public static Vector3 gravity { get { return s_gravity; } set { s_gravity = value; } }
 
 		static readonly HashSet<long> s_ignored = new HashSet<long>();
 
@@ -573,11 +568,6 @@ namespace UnityEngine
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo)
 		{
 			return Raycast(ray.origin, ray.direction, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
-		}
-
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-		{
-			return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, DefaultRaycastLayers);
 		}
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)

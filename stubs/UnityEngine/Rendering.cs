@@ -182,8 +182,6 @@ namespace UnityEngine
 			return new Material(this);
 		}
 
-		public Shader shader { get { return m_shader; } set { m_shader = value; } }
-
 		// -1 means the shader's queue (Geometry, 2000).
 		public int renderQueue
 		{
@@ -220,8 +218,6 @@ namespace UnityEngine
 			return m_colors.ContainsKey(name) || m_floats.ContainsKey(name) || m_textures.ContainsKey(name);
 		}
 
-		public bool HasProperty(int nameID) { return HasProperty(Shader.IDToName(nameID)); }
-
 		public void SetColor(string name, Color value) { m_colors[name] = value; }
 		public void SetColor(int nameID, Color value) { SetColor(Shader.IDToName(nameID), value); }
 
@@ -244,13 +240,7 @@ namespace UnityEngine
 			return m_floats.TryGetValue(name, out f) ? f : 0f;
 		}
 
-		public float GetFloat(int nameID) { return GetFloat(Shader.IDToName(nameID)); }
-
-		public void SetInt(string name, int value) { SetFloat(name, value); }
-		public int GetInt(string name) { return (int)GetFloat(name); }
-
 		public void SetTexture(string name, Texture value) { m_textures[name] = value; }
-		public void SetTexture(int nameID, Texture value) { SetTexture(Shader.IDToName(nameID), value); }
 
 		public Texture GetTexture(string name)
 		{
@@ -258,10 +248,7 @@ namespace UnityEngine
 			return m_textures.TryGetValue(name, out t) ? t : null;
 		}
 
-		public Texture GetTexture(int nameID) { return GetTexture(Shader.IDToName(nameID)); }
-
 		public void SetTextureOffset(string name, Vector2 value) { m_offsets[name] = value; }
-		public void SetTextureOffset(int nameID, Vector2 value) { SetTextureOffset(Shader.IDToName(nameID), value); }
 
 		public Vector2 GetTextureOffset(string name)
 		{
@@ -269,18 +256,13 @@ namespace UnityEngine
 			return m_offsets.TryGetValue(name, out v) ? v : Vector2.zero;
 		}
 
-		public Vector2 GetTextureOffset(int nameID) { return GetTextureOffset(Shader.IDToName(nameID)); }
-
 		public void SetTextureScale(string name, Vector2 value) { m_scales[name] = value; }
-		public void SetTextureScale(int nameID, Vector2 value) { SetTextureScale(Shader.IDToName(nameID), value); }
 
 		public Vector2 GetTextureScale(string name)
 		{
 			Vector2 v;
 			return m_scales.TryGetValue(name, out v) ? v : Vector2.one;
 		}
-
-		public Vector2 GetTextureScale(int nameID) { return GetTextureScale(Shader.IDToName(nameID)); }
 	}
 
 	// ------------------------------------------------------------------ renderers and meshes
@@ -289,16 +271,10 @@ namespace UnityEngine
 	{
 		Material[] m_materials = new Material[0];
 		[System.NonSerialized] bool[] m_owned = new bool[0];
-		bool m_enabled = true;
-
-		public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
 		public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 		public bool receiveShadows { get; set; } = true;
 		public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
 		public bool useLightProbes { get; set; } = true;
-		public int sortingOrder { get; set; }
-
-		public bool isVisible { get { return m_enabled && gameObject != null && gameObject.activeInHierarchy; } }
 
 		// The first material, copied for this renderer the first time it is read (as the engine does), so changes
 		// through it touch this renderer only. A material assigned here may be shared, so it is copied when next read.
@@ -352,16 +328,6 @@ namespace UnityEngine
 				m_owned = new bool[m_materials.Length];
 				for (int i = 0; i < m_owned.Length; i++)
 					m_owned[i] = true;
-			}
-		}
-
-		public Material[] sharedMaterials
-		{
-			get { return (Material[])m_materials.Clone(); }
-			set
-			{
-				m_materials = value != null ? (Material[])value.Clone() : new Material[0];
-				m_owned = new bool[m_materials.Length];
 			}
 		}
 
@@ -459,14 +425,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int vertexCount { get { return m_vertices.Length; } }
-
-		public Vector3[] normals
-		{
-			get { return (Vector3[])m_normals.Clone(); }
-			set { m_normals = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
-		}
-
 		public int[] triangles
 		{
 			get { return (int[])m_triangles.Clone(); }
@@ -483,18 +441,6 @@ namespace UnityEngine
 		{
 			get { return (Color[])m_colors.Clone(); }
 			set { m_colors = value != null ? (Color[])value.Clone() : new Color[0]; }
-		}
-
-		public Bounds bounds { get { return m_bounds; } set { m_bounds = value; } }
-
-		public void Clear()
-		{
-			m_vertices = new Vector3[0];
-			m_normals = new Vector3[0];
-			m_triangles = new int[0];
-			m_uv = new Vector2[0];
-			m_colors = new Color[0];
-			m_bounds = new Bounds();
 		}
 
 		public void RecalculateBounds()
@@ -585,9 +531,6 @@ namespace UnityEngine
 		public override int width { get { return m_width; } set { throw new NotSupportedException("Texture2D width is fixed"); } }
 		public override int height { get { return m_height; } set { throw new NotSupportedException("Texture2D height is fixed"); } }
 
-		public TextureFormat format { get { return m_format; } }
-		public int mipmapCount { get { return m_mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(m_width, m_height)), 2)) : 1; } }
-
 		internal override Object CloneObject()
 		{
 			Texture2D t = new Texture2D(m_width, m_height, m_format, m_mipChain);
@@ -611,52 +554,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Color GetPixel(int x, int y)
-		{
-			if (m_width == 0 || m_height == 0)
-				return Color.clear;
-			x = Mathf.Clamp(x, 0, m_width - 1);
-			y = Mathf.Clamp(y, 0, m_height - 1);
-			return Pixels[y * m_width + x];
-		}
-
-		public void SetPixel(int x, int y, Color color)
-		{
-			if (x < 0 || y < 0 || x >= m_width || y >= m_height)
-				return;
-			Pixels[y * m_width + x] = color;
-		}
-
-		public Color[] GetPixels()
-		{
-			Color32[] p = Pixels;
-			Color[] c = new Color[p.Length];
-			for (int i = 0; i < p.Length; i++)
-				c[i] = p[i];
-			return c;
-		}
-
-		public void SetPixels(Color[] colors)
-		{
-			if (colors == null || colors.Length != m_width * m_height)
-				throw new ArgumentException("SetPixels needs width * height colours");
-			Color32[] p = Pixels;
-			for (int i = 0; i < p.Length; i++)
-				p[i] = colors[i];
-		}
-
-		public Color32[] GetPixels32() { return (Color32[])Pixels.Clone(); }
-
-		public void SetPixels32(Color32[] colors)
-		{
-			if (colors == null || colors.Length != m_width * m_height)
-				throw new ArgumentException("SetPixels32 needs width * height colours");
-			m_pixels = (Color32[])colors.Clone();
-		}
-
-		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-
 		// Copies the source rectangle of the active render target (here always a blank, opaque black frame) into
 		// this texture at (destX, destY).
 		public void ReadPixels(Rect source, int destX, int destY)
@@ -679,8 +576,6 @@ namespace UnityEngine
 				}
 			}
 		}
-
-		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { ReadPixels(source, destX, destY); }
 
 		// 8-bit PNG of the pixels (RGB for RGB24, else RGBA), top row first.
 		public byte[] EncodeToPNG()
@@ -819,10 +714,7 @@ namespace UnityEngine
 		}
 
 		public Texture2D texture { get { return m_texture; } }
-		public Rect rect { get { return m_rect; } }
 		public Rect textureRect { get { return m_rect; } }
-		public Vector2 pivot { get { return m_pivot; } }
-		public float pixelsPerUnit { get { return m_pixelsPerUnit; } }
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
 		{
@@ -872,21 +764,12 @@ namespace UnityEngine
 			this.readWrite = readWrite;
 		}
 
-		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default, RenderTextureReadWrite.Default)
-		{
-		}
-
 		// The target ReadPixels reads from (null: the screen).
 		public static RenderTexture active { get { return s_active; } set { s_active = value; } }
 
 		public int depth { get; set; }
 		public RenderTextureFormat format { get; set; }
 		internal RenderTextureReadWrite readWrite { get; set; }
-		public bool IsCreated() { return m_created; }
-		public bool Create() { m_created = true; return true; }
-		public void Release() { m_created = false; }
-
-		bool m_created;
 
 		internal static void ResetState() { s_active = null; }
 	}
@@ -913,10 +796,6 @@ namespace UnityEngine
 
 	public sealed class Projector : Behaviour
 	{
-		public Material material { get; set; }
-		public float fieldOfView { get; set; } = 60f;
-		public float nearClipPlane { get; set; } = 0.1f;
-		public float farClipPlane { get; set; } = 100f;
 	}
 
 	public sealed class ReflectionProbe : Behaviour
@@ -936,10 +815,6 @@ namespace UnityEngine
 		public float duration { get; internal set; } = 5f;
 		public bool loop { get; set; }
 		public float startSpeed { get; set; } = 5f;
-		public float startLifetime { get; set; } = 5f;
-
-		public bool isPlaying { get { return m_playing && IsAlive(); } }
-		public bool isStopped { get { return !m_playing; } }
 
 		public void Play()
 		{
@@ -948,11 +823,7 @@ namespace UnityEngine
 			m_playing = true;
 		}
 
-		public void Play(bool withChildren) { Play(); }
-
 		public void Stop() { m_playing = false; }
-
-		public void Stop(bool withChildren) { Stop(); }
 
 		public bool IsAlive()
 		{
@@ -960,16 +831,10 @@ namespace UnityEngine
 				return false;
 			return loop || Time.time - m_startTime < duration;
 		}
-
-		public bool IsAlive(bool withChildren) { return IsAlive(); }
 	}
 
 	public sealed class TextMesh : Component
 	{
-		public string text { get; set; } = "";
-		public Color color { get; set; } = Color.white;
-		public TextAnchor anchor { get; set; }
-		public int fontSize { get; set; }
 	}
 
 	// ------------------------------------------------------------------ immediate-mode drawing (no output)
@@ -1012,7 +877,6 @@ namespace UnityEngine
 
 		public GUIStyleState normal { get; set; } = new GUIStyleState();
 		public TextAnchor alignment { get; set; }
-		public int fontSize { get; set; }
 	}
 
 	// The event being handled by OnGUI; outside any input handling it is a repaint.
@@ -1060,13 +924,11 @@ namespace UnityEngine
 		}
 
 		public static string deviceUniqueIdentifier { get { return "0a1b2c3d4e5f60718293a4b5c6d7e8f9"; } }
-		public static string deviceModel { get { return "Stand-in Device"; } }
 		public static string graphicsDeviceName { get { return "Stand-in GPU"; } }
 		public static string graphicsDeviceVendor { get { return "Stand-in"; } }
 		public static int graphicsMemorySize { get { return 2048; } }
 		public static int graphicsShaderLevel { get { return 50; } }
 		public static int processorFrequency { get { return 2400; } }
-		public static int processorCount { get { return 8; } }
 		public static int supportedRenderTargetCount { get { return 8; } }
 		public static bool supportsGyroscope { get { return false; } }
 		public static bool supportsImageEffects { get { return true; } }

@@ -11,15 +11,6 @@ namespace UnityEngine
 	{
 		byte[] m_bytes;
 
-		public TextAsset() : this("")
-		{
-		}
-
-		public TextAsset(string text)
-		{
-			m_bytes = new UTF8Encoding(false).GetBytes(text ?? "");
-		}
-
 		internal TextAsset(byte[] bytes, string name)
 		{
 			m_bytes = bytes;

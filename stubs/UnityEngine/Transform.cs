@@ -269,16 +269,6 @@ namespace UnityEngine
 			return InvScale(m_localScale, Inverse(m_localRotation) * (p - m_localPosition));
 		}
 
-		public Vector3 TransformDirection(Vector3 d)
-		{
-			return rotation * d;
-		}
-
-		public Vector3 InverseTransformDirection(Vector3 d)
-		{
-			return Inverse(rotation) * d;
-		}
-
 		// --- rotation helpers ---
 
 		public void Rotate(float xAngle, float yAngle, float zAngle)
@@ -535,18 +525,6 @@ namespace UnityEngine
 				m_sizeDelta = r.m_sizeDelta;
 				m_pivot = r.m_pivot;
 			}
-		}
-
-		public Vector2 anchorMin
-		{
-			get { return m_anchorMin; }
-			set { m_anchorMin = value; }
-		}
-
-		public Vector2 anchorMax
-		{
-			get { return m_anchorMax; }
-			set { m_anchorMax = value; }
 		}
 
 		public Vector2 sizeDelta

@@ -216,28 +216,12 @@ namespace UnityEngine.UI
 	public struct SpriteState
 	{
 		[SerializeField]
-		Sprite m_HighlightedSprite;
-		[SerializeField]
 		Sprite m_PressedSprite;
-		[SerializeField]
-		Sprite m_DisabledSprite;
-
-		public Sprite highlightedSprite
-		{
-			get { return m_HighlightedSprite; }
-			set { m_HighlightedSprite = value; }
-		}
 
 		public Sprite pressedSprite
 		{
 			get { return m_PressedSprite; }
 			set { m_PressedSprite = value; }
-		}
-
-		public Sprite disabledSprite
-		{
-			get { return m_DisabledSprite; }
-			set { m_DisabledSprite = value; }
 		}
 	}
 
@@ -253,8 +237,6 @@ namespace UnityEngine.UI
 		Graphic m_TargetGraphic;
 		[SerializeField]
 		SpriteState m_SpriteState;
-		[SerializeField]
-		bool m_Interactable = true;
 
 		protected Selectable()
 		{
@@ -283,17 +265,6 @@ namespace UnityEngine.UI
 			get { return m_SpriteState; }
 			set { m_SpriteState = value; }
 		}
-
-		public bool interactable
-		{
-			get { return m_Interactable; }
-			set { m_Interactable = value; }
-		}
-
-		public virtual bool IsInteractable()
-		{
-			return m_Interactable;
-		}
 	}
 
 	public class Button : Selectable
@@ -314,14 +285,6 @@ namespace UnityEngine.UI
 		{
 			get { return m_OnClick; }
 			set { m_OnClick = value; }
-		}
-
-		// A click as a pointer gives it: only an active, interactable button answers.
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			if (!IsActive() || !IsInteractable())
-				return;
-			m_OnClick.Invoke();
 		}
 	}
 
@@ -345,36 +308,6 @@ namespace UnityEngine.UI
 
 		protected Slider()
 		{
-		}
-
-		public float minValue
-		{
-			get { return m_MinValue; }
-			set
-			{
-				m_MinValue = value;
-				Set(m_Value, true);
-			}
-		}
-
-		public float maxValue
-		{
-			get { return m_MaxValue; }
-			set
-			{
-				m_MaxValue = value;
-				Set(m_Value, true);
-			}
-		}
-
-		public bool wholeNumbers
-		{
-			get { return m_WholeNumbers; }
-			set
-			{
-				m_WholeNumbers = value;
-				Set(m_Value, true);
-			}
 		}
 
 		// Clamped to minValue..maxValue (rounded when wholeNumbers); a change calls onValueChanged.
@@ -454,12 +387,6 @@ namespace UnityEngine.UI
 		{
 			get { return m_OnEndEdit; }
 			set { m_OnEndEdit = value; }
-		}
-
-		public OnChangeEvent onValueChanged
-		{
-			get { return m_OnValueChanged; }
-			set { m_OnValueChanged = value; }
 		}
 	}
 
