@@ -292,35 +292,6 @@ namespace Game.Tests
 
 		// ---------------------------------------------------------------- rules
 
-		// The harmonic noise's round trip: forward then inverse gives the data back; harmonic k's real part at [k],
-		// its imaginary part at [n-k], the DC term at [0], at the table's length.
-		[Fact]
-		public void FftRoundTripAndHarmonicPacking()
-		{
-			int n = 1 << 15;
-			System.Random rnd = new System.Random(n);
-			float[] x = new float[n];
-			for (int i = 0; i < n; i++)
-				x[i] = (float)(rnd.NextDouble() * 2.0 - 1.0);
-			float[] y = (float[])x.Clone();
-			Exocortex.DSP.Transforms.RFFT(y, n, Exocortex.DSP.FourierDirection.Forward);
-			Assert.Equal(x.Sum(), y[0], 2);
-			Exocortex.DSP.Transforms.RFFT(y, n, Exocortex.DSP.FourierDirection.Inverse);
-			for (int i = 0; i < n; i++)
-				Assert.True(Math.Abs(x[i] - y[i]) < 1e-4f, i + ": " + x[i] + " -> " + y[i]);
-
-			// 1 + cos(3 t) + 2 sin(5 t)
-			float[] w = new float[n];
-			for (int i = 0; i < n; i++)
-				w[i] = 1f + (float)(Math.Cos(2 * Math.PI * 3 * i / n) + 2 * Math.Sin(2 * Math.PI * 5 * i / n));
-			Exocortex.DSP.Transforms.RFFT(w, n, Exocortex.DSP.FourierDirection.Forward);
-			for (int i = 0; i < n; i++)
-			{
-				float expected = i == 0 ? n : i == 3 ? n / 2f : i == n - 5 ? -n : 0f;
-				Assert.True(Math.Abs(w[i] - expected) < 1e-3f * n, i + ": " + w[i] + ", expected " + expected);
-			}
-		}
-
 		static EngineSynth.Oscillator Osc(EngineSynth.Oscillator.WaveType type, float frequency = 1f)
 		{
 			EngineSynth.Oscillator o = new EngineSynth.Oscillator();

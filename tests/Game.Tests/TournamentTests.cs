@@ -279,6 +279,8 @@ namespace Game.Tests
 			Assert.Equal(new[] { fe.m_pageVehicle_Livery.name }, pages);
 			Assert.Equal(2, RaceController.m_globalController.GetNumLaps());
 			Assert.True(TournamentController.m_isInTournament);
+			// the front end restored the player's last weapon choice; the event's forced weapon is raced
+			Assert.Equal(WeaponManager.WeaponType.Missile, RaceController.m_globalController.GetPlayer1().Physics.GetPlayersPreferedWeapon());
 		}
 
 		[Fact]

@@ -746,7 +746,7 @@ public partial class WipeoutPhysics : MonoBehaviour
 
 		if (m_racerData.m_isPlayer)
 		{
-			m_weaponType = PersistentData.m_vehicleWeapons;
+			m_weaponType = (PersistentData.m_tournamentForcedWeapon != WeaponManager.WeaponType.None) ? PersistentData.m_tournamentForcedWeapon : PersistentData.m_vehicleWeapons;
 		}
 		else
 		{
