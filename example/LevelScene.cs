@@ -515,22 +515,11 @@ namespace Example
 		{
 			RaceConfigurer rc = Root("RaceConfigurer").AddComponent<RaceConfigurer>();
 			rc.m_competitors = new RaceConfigurer.ConfigCompetitor[] {
-				Competitor(RaceConfigurer.CompetitorName.Devastator, false),
-				Competitor(RaceConfigurer.CompetitorName.Buffy, false),
-				Competitor(RaceConfigurer.CompetitorName.Spike, false),
-				Competitor(RaceConfigurer.CompetitorName.RANDOM, true)
+				FrontEndScene.Competitor(RaceConfigurer.CompetitorName.Devastator, false),
+				FrontEndScene.Competitor(RaceConfigurer.CompetitorName.Buffy, false),
+				FrontEndScene.Competitor(RaceConfigurer.CompetitorName.Spike, false),
+				FrontEndScene.Competitor(RaceConfigurer.CompetitorName.RANDOM, true)
 			};
-		}
-
-		static RaceConfigurer.ConfigCompetitor Competitor(RaceConfigurer.CompetitorName name, bool player)
-		{
-			RaceConfigurer.ConfigCompetitor c = new RaceConfigurer.ConfigCompetitor();
-			c.m_name = name;
-			c.m_ship = null;
-			c.m_livery = RaceConfigurer.CompetitorLivery.Default;
-			c.m_physics = string.Empty;
-			c.m_isPlayer = player;
-			return c;
 		}
 	}
 }
