@@ -332,27 +332,21 @@ namespace Example
 
 		// ---------------------------------------------------------------- input
 
-		// A touch at the top middle of the thrust panel: the screen point whose place in the panel, as the game
-		// normalises it (x / width * 2, y / height * 2), is (0, 0.8).
+		// A touch on an HUD panel at (nx, ny) of its half size from its centre; the InGameUI canvas is screen-space,
+		// so the panel's position is in screen pixels.
+		public static Touch PanelTouch(string panelName, float nx, float ny, int finger)
+		{
+			RectTransform panel = GameObject.Find(panelName).GetComponent<RectTransform>();
+			Touch t = new Touch();
+			t.fingerId = finger;
+			t.position = (Vector2)panel.position + new Vector2(nx * panel.rect.width, ny * panel.rect.height) * 0.5f;
+			return t;
+		}
+
+		// The thrust: a touch at the top middle of the right joystick panel.
 		public static Touch ThrustTouch()
 		{
-			RectTransform panel = GameObject.Find("RightJoystickPanel").GetComponent<RectTransform>();
-			Canvas canvas = GameObject.Find("InGameUI").GetComponent<Canvas>();
-			Camera cam = canvas.worldCamera;
-			Vector2 o, ox, oy;
-			RectTransformUtility.ScreenPointToLocalPointInRectangle(panel, Vector2.zero, cam, out o);
-			RectTransformUtility.ScreenPointToLocalPointInRectangle(panel, new Vector2(100f, 0f), cam, out ox);
-			RectTransformUtility.ScreenPointToLocalPointInRectangle(panel, new Vector2(0f, 100f), cam, out oy);
-			// local = o + A * screen / 100, A's columns (ox - o) and (oy - o); solve for screen.
-			Vector2 a = ox - o, b = oy - o;
-			Vector2 target = new Vector2(0f, panel.rect.height * 0.4f) - o;
-			float det = a.x * b.y - a.y * b.x;
-			float sx = (target.x * b.y - target.y * b.x) / det * 100f;
-			float sy = (a.x * target.y - a.y * target.x) / det * 100f;
-			Touch t = new Touch();
-			t.fingerId = 1;
-			t.position = new Vector2(sx, sy);
-			return t;
+			return PanelTouch("RightJoystickPanel", 0f, 0.8f, 1);
 		}
 
 		public static void Tap(GameObject page, string buttonName)

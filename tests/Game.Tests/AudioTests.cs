@@ -41,30 +41,6 @@ namespace Game.Tests
 		}
 
 		// A touch at a place of a HUD panel, given as the game normalises it (-1..1 across, -1..1 up).
-		static Touch PanelTouch(string panelName, float nx, float ny, int finger)
-		{
-			RectTransform panel = GameObject.Find(panelName).GetComponent<RectTransform>();
-			Camera cam = GameObject.Find("InGameUI").GetComponent<Canvas>().worldCamera;
-			Vector2 o, ox, oy;
-			RectTransformUtility.ScreenPointToLocalPointInRectangle(panel, Vector2.zero, cam, out o);
-			RectTransformUtility.ScreenPointToLocalPointInRectangle(panel, new Vector2(100f, 0f), cam, out ox);
-			RectTransformUtility.ScreenPointToLocalPointInRectangle(panel, new Vector2(0f, 100f), cam, out oy);
-			Vector2 a = ox - o, b = oy - o;
-			Vector2 target = new Vector2(nx * panel.rect.width * 0.5f, ny * panel.rect.height * 0.5f) - o;
-			float det = a.x * b.y - a.y * b.x;
-			Touch t = new Touch();
-			t.fingerId = finger;
-			t.position = new Vector2((target.x * b.y - target.y * b.x) / det * 100f, (a.x * target.y - a.y * target.x) / det * 100f);
-			return t;
-		}
-
-		static float Mixer(string name)
-		{
-			float v;
-			Assert.True(BackgroundMusic.m_instance.m_mixer.GetFloat(name, out v), name);
-			return v;
-		}
-
 		// ---------------------------------------------------------------- 1. music
 
 		[Fact]
@@ -159,7 +135,7 @@ namespace Game.Tests
 			Program.Step();
 			Assert.True(sample.m_rms.Last() > 0.01f, "sample " + sample.m_rms.Last());
 
-			EngineHost.SetTouches(PanelTouch("RightJoystickPanel", 0f, 0.8f, 1));
+			EngineHost.SetTouches(Program.PanelTouch("RightJoystickPanel", 0f, 0.8f, 1));
 			TestGame.Seconds(4f);
 			float racing = all.m_rms.Skip(all.m_rms.Count - 10).Average();
 			EngineHost.SetTouches();
@@ -181,8 +157,8 @@ namespace Game.Tests
 			Assert.Equal(2, clipSources.Length);
 
 			// Thrust and steer right, into the outer wall, for five seconds; note each crash clip's start.
-			Touch thrust = PanelTouch("RightJoystickPanel", 0f, 0.8f, 1);
-			EngineHost.SetTouches(thrust, PanelTouch("LeftJoystickPanel_R", 0f, 0f, 2));
+			Touch thrust = Program.PanelTouch("RightJoystickPanel", 0f, 0.8f, 1);
+			EngineHost.SetTouches(thrust, Program.PanelTouch("LeftJoystickPanel_R", 0f, 0f, 2));
 			List<int> starts = new List<int>();
 			List<float> startTimes = new List<float>();
 			float[] lastTime = new float[2];
@@ -278,7 +254,7 @@ namespace Game.Tests
 
 			Program.WaitUntil(() => watch() || rc.IsRacing(), 30f, "GO");
 			rc.SetTutorialTextBox("Hold the right side to thrust", 0.5f);
-			EngineHost.SetTouches(PanelTouch("RightJoystickPanel", 0f, 0.8f, 1));
+			EngineHost.SetTouches(Program.PanelTouch("RightJoystickPanel", 0f, 0.8f, 1));
 			Program.WaitUntil(() => watch() || played.Contains("FinalLap") && !announcer.isPlaying, 40f, "the final lap call");
 			EngineHost.SetTouches();
 			Assert.Equal(new[] { "Claxon321", "Claxon321", "Claxon321", "ClaxonGO", "TutorialAppear", "TutorialDisappear",
@@ -395,8 +371,8 @@ namespace Game.Tests
 			{
 				fe.m_musicVolumeSlider.value = values[i];
 				fe.m_sfxVolumeSlider.value = values[values.Length - 1 - i];
-				Assert.Equal(decibels[i], Mixer("MusicVolume"), 3);
-				Assert.Equal(decibels[values.Length - 1 - i], Mixer("SfxVolume"), 3);
+				Assert.Equal(decibels[i], TestGame.Mixer("MusicVolume"), 3);
+				Assert.Equal(decibels[values.Length - 1 - i], TestGame.Mixer("SfxVolume"), 3);
 			}
 		}
 

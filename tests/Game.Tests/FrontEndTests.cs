@@ -44,23 +44,6 @@ namespace Game.Tests
 			return Array.Find(page.GetComponentsInChildren<Button>(true), b => b.name == name);
 		}
 
-		static string Logged(Action a)
-		{
-			TextWriter was = Console.Out;
-			StringWriter w = new StringWriter();
-			Console.SetOut(w);
-			try { a(); }
-			finally { Console.SetOut(was); }
-			return w.ToString();
-		}
-
-		static float Mixer(string name)
-		{
-			float v;
-			Assert.True(BackgroundMusic.m_instance.m_mixer.GetFloat(name, out v), name);
-			return v;
-		}
-
 		static GameObject DisplayShip(FrontEndController fe)
 		{
 			Transform m = fe.m_vehicleMarker_VehicleSelect.childCount > 0 ? fe.m_vehicleMarker_VehicleSelect : fe.m_vehicleMarker_LiverySelect;
@@ -110,8 +93,8 @@ namespace Game.Tests
 			Assert.Equal("Hard-ish", fe.m_difficultyValue.text);
 			Assert.Equal("25%", fe.m_musicVolumeValue.text);
 			Assert.Equal("0%", fe.m_sfxVolumeValue.text);
-			Assert.Equal(20f * (float)Math.Log10(0.25), Mixer("MusicVolume"), 3);
-			Assert.Equal(-144f, Mixer("SfxVolume"));
+			Assert.Equal(20f * (float)Math.Log10(0.25), TestGame.Mixer("MusicVolume"), 3);
+			Assert.Equal(-144f, TestGame.Mixer("SfxVolume"));
 
 			fe = Boot(false);
 			Assert.Equal(0.75f, fe.m_difficultySlider.value);
@@ -119,8 +102,8 @@ namespace Game.Tests
 			Assert.Equal(0.25f, fe.m_musicVolumeSlider.value);
 			Assert.Equal("25%", fe.m_musicVolumeValue.text);
 			Assert.Equal(0f, fe.m_sfxVolumeSlider.value);
-			Assert.Equal(20f * (float)Math.Log10(0.25), Mixer("MusicVolume"), 3);
-			Assert.Equal(-144f, Mixer("SfxVolume"));
+			Assert.Equal(20f * (float)Math.Log10(0.25), TestGame.Mixer("MusicVolume"), 3);
+			Assert.Equal(-144f, TestGame.Mixer("SfxVolume"));
 			Assert.Equal("Zed", fe.m_playerNameInputField.text);
 
 			fe.SetUIMode("quickrace");
@@ -334,7 +317,7 @@ namespace Game.Tests
 			Program.Step(30);
 			AssertOn(midtown.gameObject, fe.m_trackSelectionHighlight);
 
-			string log = Logged(() => Program.Tap(fe.m_pageTrack_Select, "PlayButton"));
+			string log = TestGame.Logged(() => Program.Tap(fe.m_pageTrack_Select, "PlayButton"));
 			Assert.Equal(new[] { 29.5f, 30.625f, 31.75f }, PersistentData.m_timeDifficulty);
 			Assert.Contains("1st place = 29.5 (00:29)", log);
 			Assert.Contains("3rd place = 31.75 (00:31)", log);
@@ -353,7 +336,7 @@ namespace Game.Tests
 			CompletionEvent midtown = Array.Find(fe.m_quickRaceEvents, e => e.m_trackName == ID.Level_DownTown_A_);
 			midtown.m_timeDifficulty = new[] { FrontEndScene.QuickRaceTimes()[1] };
 			fe.SetTrack(ID.Level_DownTown_A_);
-			string log = Logged(() => { fe.PlayGame(); Program.Step(30); });
+			string log = TestGame.Logged(() => { fe.PlayGame(); Program.Step(30); });
 			Assert.Contains("Error: Difficulty times for vehicle shell HoverCar_A_ could not be found for this event\nShells defined are\n    HoverCar_B_\n", log);
 			Assert.Equal("FrontEnd", SceneManager.GetActiveScene().name);
 		}

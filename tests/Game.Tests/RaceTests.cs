@@ -73,18 +73,9 @@ namespace Game.Tests
 
 		// A touch on a HUD panel at a place given as the game normalises it (-1..1 across and up); the HUD's
 		// canvas is a screen-space overlay, so a panel's position is its centre's screen point.
-		static Touch PanelTouch(string panelName, float nx, float ny, int finger)
-		{
-			RectTransform panel = GameObject.Find(panelName).GetComponent<RectTransform>();
-			Touch t = new Touch();
-			t.fingerId = finger;
-			t.position = (Vector2)panel.position + new Vector2(nx * panel.rect.width, ny * panel.rect.height) * 0.5f;
-			return t;
-		}
-
 		static Touch Thrust()
 		{
-			return PanelTouch("RightJoystickPanel", 0f, 0.8f, 1);
+			return Program.PanelTouch("RightJoystickPanel", 0f, 0.8f, 1);
 		}
 
 		static void WaitForGo(RaceController rc)
@@ -231,7 +222,7 @@ namespace Game.Tests
 			foreach (string side in new[] { "LeftJoystickPanel_L", "LeftJoystickPanel_R" })
 			{
 				float straight = Yaw(p);
-				EngineHost.SetTouches(Thrust(), PanelTouch(side, 0f, 0f, 2));
+				EngineHost.SetTouches(Thrust(), Program.PanelTouch(side, 0f, 0f, 2));
 				TestGame.Seconds(0.3f);
 				Assert.True(side.EndsWith("L") ? Yaw(p) < straight - 0.2f : Yaw(p) > straight + 0.2f, side + ": yaw " + straight + " -> " + Yaw(p));
 				EngineHost.SetTouches(Thrust());
@@ -241,7 +232,7 @@ namespace Game.Tests
 			// Fire with a weapon picked up.
 			p.EnableWeaponSlot(WeaponPad.Mode.Offensive);
 			int ammo = p.GetAmmoCount();
-			EngineHost.SetTouches(Thrust(), PanelTouch("FireButton", 0f, 0f, 3));
+			EngineHost.SetTouches(Thrust(), Program.PanelTouch("FireButton", 0f, 0f, 3));
 			TestGame.Seconds(0.5f);
 			Assert.True(p.GetAmmoCount() < ammo);
 
@@ -251,7 +242,7 @@ namespace Game.Tests
 				EngineHost.SetTouches(Thrust());
 				TestGame.Seconds(2.5f);
 				float before = Speed(p);
-				EngineHost.SetTouches(PanelTouch(brake, 0f, 0f, 4));
+				EngineHost.SetTouches(Program.PanelTouch(brake, 0f, 0f, 4));
 				TestGame.Seconds(0.3f);
 				Assert.True(Speed(p) < before - 2f, brake + ": " + before + " -> " + Speed(p));
 			}
@@ -414,7 +405,7 @@ namespace Game.Tests
 			RacerData p = rc.GetPlayer1();
 			WaitForGo(rc);
 			p.EnableWeaponSlot(WeaponPad.Mode.Offensive);
-			EngineHost.SetTouches(Thrust(), PanelTouch("FireButton", 0f, 0f, 2));
+			EngineHost.SetTouches(Thrust(), Program.PanelTouch("FireButton", 0f, 0f, 2));
 			Program.WaitUntil(() => p.IsInProcession(), 40f, "the finish");
 			EngineHost.SetTouches();
 			Program.Step(2);

@@ -51,6 +51,25 @@ namespace Game.Tests
 			Program.Step((int)Math.Ceiling(s * 30f));
 		}
 
+		// What the game logs while a runs.
+		public static string Logged(Action a)
+		{
+			TextWriter was = Console.Out;
+			StringWriter w = new StringWriter();
+			Console.SetOut(w);
+			try { a(); }
+			finally { Console.SetOut(was); }
+			return w.ToString();
+		}
+
+		// The value the game put in the music mixer under that name.
+		public static float Mixer(string name)
+		{
+			float v;
+			Assert.True(BackgroundMusic.m_instance.m_mixer.GetFloat(name, out v), name);
+			return v;
+		}
+
 		// A restart forgets what the game had loaded from its files (a new process would).
 		public static void SetStatic(Type type, string field, object value)
 		{

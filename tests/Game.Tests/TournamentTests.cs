@@ -76,16 +76,6 @@ namespace Game.Tests
 			return d.gameObject.activeSelf ? d.m_displayText.First(t => t.gameObject.activeSelf).name : null;
 		}
 
-		static string Captured(Action a)
-		{
-			TextWriter old = Console.Out;
-			StringWriter w = new StringWriter();
-			Console.SetOut(w);
-			try { a(); }
-			finally { Console.SetOut(old); }
-			return w.ToString();
-		}
-
 		[Fact]
 		public void MapOpensOnLastChosenEventAndShowsEachHexState()
 		{
@@ -440,12 +430,12 @@ namespace Game.Tests
 			TestGame.NewDataDir();
 			CompletionEvent evt = new GameObject("Event").AddComponent<CompletionEvent>();
 			evt.m_guid = "evt-guid";
-			string log = Captured(() => {
+			string log = TestGame.Logged(() => {
 				Assert.False((bool)Call("RunProgram", new byte[0], evt));
 				Assert.False((bool)Call("RunProgram", null, evt));
 			});
 			Assert.Equal(2, log.Split("Programs have not been commpiled for event evt-guid").Length - 1);
-			log = Captured(() => Assert.False((bool)Call("RunProgram", new byte[] { 99 }, evt)));
+			log = TestGame.Logged(() => Assert.False((bool)Call("RunProgram", new byte[] { 99 }, evt)));
 			Assert.Contains("Stack is empty running program for event evt-guid", log);
 			Assert.Equal(-(int.MaxValue - 7), (int)Call("RangeCheck", float.NegativeInfinity));
 			Assert.Equal(int.MaxValue - 7, (int)Call("RangeCheck", 3e9f));
