@@ -62,6 +62,8 @@ namespace Example
 			BuildReplayCamera();
 			BuildTrackside();
 			BuildRaceConfigurer();
+			if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Level_Tutorial_A_")
+				BuildTutorialTexts();
 
 			GameObject initiatorGo = Root("RaceInitiator");
 			RaceInitiator initiator = initiatorGo.AddComponent<RaceInitiator>();
@@ -122,19 +124,69 @@ namespace Example
 			Box(speed, new Vector3(0f, 1.5f, 0f), new Vector3(2f * HalfWidth - 4f, 3f, 4f), null, true);
 			speed.AddComponent<SpeedUpPad>().m_padHitClip = Clip("SpeedUpPadHit", 0.3f, 660f);
 
-			float b = 160f / Radius;
-			GameObject weaponGroup = At(Go("WeaponPad_Group", pads.transform), PointAt(b), Quaternion.LookRotation(DrivingForward(b, true), Vector3.up));
-			MeshRenderer weaponMesh = MeshChild("WeaponPad_Mesh", weaponGroup.transform, "WeaponPad");
-			weaponMesh.sharedMaterial.SetColor("_ColorEmit", new Color(1f, 0.3f, 0.1f, 1f));
-			GameObject weapon = Go("WeaponPad", weaponGroup.transform);
-			Box(weapon, new Vector3(0f, 1.5f, 0f), new Vector3(2f * HalfWidth - 4f, 3f, 4f), null, true);
+			// Side by side across the track: the offensive pad on the left half, the defensive pad on the right.
+			WeaponPadAt(pads.transform, "WeaponPad", 160f, -PadSide, WeaponPad.Mode.Offensive, new Color(1f, 0.3f, 0.1f, 1f));
+			WeaponPadAt(pads.transform, "DefensiveWeaponPad", 160f, PadSide, WeaponPad.Mode.Defensive, new Color(0.3f, 1f, 0.3f, 1f));
+
+			// A turret beside the track, past the outer wall, firing its autocannon over the track every half second.
+			float c = 100f / Radius;
+			GameObject turret = At(Root("Turret"), PointAt(c, 4f) * ((Radius + HalfWidth + 4f) / Radius),
+				Quaternion.LookRotation(-PointAt(c) / Radius + Vector3.up * 0.6f, Vector3.up));
+			WeaponTurret wt = turret.AddComponent<WeaponTurret>();
+			wt.m_bulletType = WeaponManager.WeaponType.HeavyMachineGun;
+			wt.m_timeBetweenShots = 0.5f;
+		}
+
+		// The two weapon pads are this far right (+) or left (-) of the centre line and HalfWidth - 1 wide.
+		public const float PadSide = (HalfWidth - 1f) / 2f;
+
+		static void WeaponPadAt(Transform pads, string name, float arc, float side, WeaponPad.Mode mode, Color emit)
+		{
+			float b = arc / Radius;
+			Vector3 fwd = DrivingForward(b, true);
+			GameObject weaponGroup = At(Go(name + "_Group", pads), PointAt(b) + Vector3.Cross(Vector3.up, fwd) * side, Quaternion.LookRotation(fwd, Vector3.up));
+			MeshRenderer weaponMesh = MeshChild(name + "_Mesh", weaponGroup.transform, "WeaponPad");
+			weaponMesh.sharedMaterial.SetColor("_ColorEmit", emit);
+			GameObject weapon = Go(name, weaponGroup.transform);
+			Box(weapon, new Vector3(0f, 1.5f, 0f), new Vector3(HalfWidth - 1f, 3f, 4f), null, true);
 			WeaponPad wp = weapon.AddComponent<WeaponPad>();
-			wp.m_mode = WeaponPad.Mode.Offensive;
+			wp.m_mode = mode;
 			wp.m_activated = true;
 			wp.m_activeMaterial = weaponMesh.sharedMaterial;
 			wp.m_inactiveMaterial = Mat("WeaponPadInactive");
 			wp.m_meshRenderer = weaponMesh;
 			wp.m_padHitClip = Clip("WeaponPadHit", 0.3f, 440f);
+		}
+
+		// The Tutorial level's texts: one at the start (it puts up the thrust sign), one at GO (it gives the player
+		// missiles), and one at a gate across the track 50 m on (it takes the sign down), once.
+		static void BuildTutorialTexts()
+		{
+			Transform tutorial = Root("Tutorial").transform;
+			GameObject sign = At(Go("ThrustSign", tutorial), PointAt(0.1f, 3f) * ((Radius - HalfWidth - 2f) / Radius));
+			MeshChild("ThrustSignBoard", sign.transform, "TutorialSign");
+			sign.SetActive(false);
+			Tutorial(tutorial, "Tutorial_Start", TutorialText.WHEN_TO_DISPLAY.AT_START, TutorialText.WHAT_TO_DO.ENABLE_OBJECT,
+				"Hold the right side of the screen to thrust.", sign);
+			Tutorial(tutorial, "Tutorial_Go", TutorialText.WHEN_TO_DISPLAY.AFTER_GO, TutorialText.WHAT_TO_DO.GIVE_PLAYER_WEAPON,
+				"Missiles armed: tap fire when the reticle locks on a rival.").m_weaponType = WeaponManager.WeaponType.Missile;
+			TutorialText gate = Tutorial(tutorial, "Tutorial_Gate", TutorialText.WHEN_TO_DISPLAY.ON_TRIGGER_ENTER, TutorialText.WHAT_TO_DO.DISABLE_OBJECT,
+				"Steer with the left side of the screen; brake with the buttons.", sign);
+			gate.m_displayTextOnce = gate.m_performActionOnce = true;
+			float a = 50f / Radius;
+			At(gate.gameObject, PointAt(a, 1.5f), Quaternion.LookRotation(DrivingForward(a, true), Vector3.up));
+			Box(gate.gameObject, Vector3.zero, new Vector3(2f * HalfWidth, 4f, 2f), null, true);
+		}
+
+		static TutorialText Tutorial(Transform parent, string name, TutorialText.WHEN_TO_DISPLAY when, TutorialText.WHAT_TO_DO what, string text, params GameObject[] objects)
+		{
+			TutorialText t = Go<TutorialText>(name, parent);
+			t.m_when = when;
+			t.m_what = what;
+			t.m_text = text;
+			t.m_textTimeout = 3f;
+			t.m_gameObjects = objects;
+			return t;
 		}
 
 		static void BuildTrackFollowerHelper()
@@ -209,6 +261,16 @@ namespace Example
 			return b;
 		}
 
+		// A toggle: its Image, the Toggle and a label.
+		static Toggle UiToggle(string name, Transform parent, float x, float y, string label)
+		{
+			RectTransform rt = UiRect(name, parent, x, y, 240f, 50f);
+			Toggle t = rt.gameObject.AddComponent<Toggle>();
+			t.image = rt.gameObject.AddComponent<Image>();
+			Label("Text", rt, x, y, 240f, 50f).text = label;
+			return t;
+		}
+
 		static GameObject Panel(string name, Transform parent)
 		{
 			return UiRect(name, parent, ScreenWidth * 0.5f, ScreenHeight * 0.5f, ScreenWidth, ScreenHeight).gameObject;
@@ -280,6 +342,16 @@ namespace Example
 			UiButton("BrakeButton", h, 640f, 80f, 240f, 100f);
 			UiButton("LeftBrakeButton", h, 120f, 450f, 160f, 100f);
 			UiButton("RightBrakeButton", h, 340f, 450f, 160f, 100f);
+
+			// Debug readouts, hidden until the debug menu's toggles show them.
+			Text fps = Label("DebugFPS", h, 640f, 640f);
+			Text linearSpeed = Label("DebugLinearSpeed", h, 640f, 610f);
+			Text angularSpeed = Label("DebugAngularSpeed", h, 640f, 580f);
+			UILineRenderer[] graphs = new UILineRenderer[4];
+			for (int i = 0; i < graphs.Length; i++)
+				graphs[i] = Ui<UILineRenderer>("DebugGraph" + (i + 1), h, 640f, 520f - 60f * i, 400f, 50f);
+			foreach (Component c in new Component[] { fps, linearSpeed, angularSpeed, graphs[0], graphs[1], graphs[2], graphs[3] })
+				c.gameObject.SetActive(false);
 
 			// Texts outside the HUD (shown while the HUD is hidden at the end of the race).
 			Text go321 = Label("321Go", canvas, 640f, 400f, 300f, 120f);
@@ -362,6 +434,13 @@ namespace Example
 			ui.m_tutorialText = tutorialText;
 			ui.m_tutorialTextAppear = Clip("TutorialAppear", 0.2f, 700f);
 			ui.m_tutorialTextDisappear = Clip("TutorialDisappear", 0.2f, 500f);
+			ui.m_debugFPSText = fps;
+			ui.m_debugLinearSpeedText = linearSpeed;
+			ui.m_debugAngularSpeedText = angularSpeed;
+			ui.m_debugGraph1 = graphs[0];
+			ui.m_debugGraph2 = graphs[1];
+			ui.m_debugGraph3 = graphs[2];
+			ui.m_debugGraph4 = graphs[3];
 
 			// The buttons a player taps, wired as the editor wires them.
 			advance.onClick.AddListener(ui.OnButtonClick_Advance);
@@ -376,6 +455,10 @@ namespace Example
 			UiButton("MenuExitButton", menu.transform, 640f, 220f, 240f, 50f, "Exit").onClick.AddListener(ui.OnButtonClick_Exit);
 			UiButton("LevelsButton", debug.transform, 640f, 160f, 240f, 50f, "Levels").onClick.AddListener(Handler(ui, "OnButtonClick_Levels"));
 			UiButton("BackButton", debug.transform, 640f, 100f, 240f, 50f, "Back").onClick.AddListener(Handler(ui, "OnButtonClick_BackToGame"));
+			UiToggle("FPSToggle", debug.transform, 640f, 520f, "FPS").onValueChanged.AddListener(ui.Debug_ToggleFPS);
+			UiToggle("SpeedToggle", debug.transform, 640f, 460f, "Speed").onValueChanged.AddListener(ui.Debug_ToggleSpeed);
+			UiToggle("GraphsToggle", debug.transform, 640f, 400f, "Graphs").onValueChanged.AddListener(ui.Debug_ToggleGraphs);
+			UiToggle("RaycasterShadowsToggle", debug.transform, 640f, 340f, "Raycast shadows").onValueChanged.AddListener(ui.Debug_ToggleRaycasterShadows);
 			music.onValueChanged.AddListener(ui.OnMusicVolumeChanged);
 			sfx.onValueChanged.AddListener(ui.OnSfxVolumeChanged);
 			return ui;
@@ -425,6 +508,9 @@ namespace Example
 			Camera cam = go.AddComponent<Camera>();
 			SmoothFollow follow = go.AddComponent<SmoothFollow>();
 			follow.m_camera = cam;
+			// Bloom on a system fast enough for it.
+			go.AddComponent<UnityStandardAssets.ImageEffects.BloomOptimized>();
+			go.AddComponent<EnablePostEffects>();
 		}
 
 		// The start camera sweeps along its "Pos" spline past the grid while looking at the player.

@@ -218,11 +218,14 @@ namespace Example
 
 		public static GameObject Bullet() { return Projectile<Bullet>("Bullet", 0.15f, 200f, 0.5f, "BulletFire"); }
 		public static GameObject HeavyBullet() { return Projectile<Bullet>("HeavyBullet", 0.25f, 150f, 0.5f, "HeavyBulletFire"); }
-		// The missile's body has air drag, so its flight follows its nose as it turns to the target.
+		// A slim missile (its light body turns quickly to the target) that leaves the mount a little faster than the
+		// ship; its air drag lets its thrust carry it well past a racing ship's top speed and bends its flight to its
+		// nose, and its angular drag keeps the nose from swinging past the target.
 		public static GameObject Missile()
 		{
-			GameObject go = Projectile<Missile>("Missile", 0.3f, 60f, 1f, "MissileFire");
-			go.GetComponent<Rigidbody>().drag = 3f;
+			GameObject go = Projectile<Missile>("Missile", 0.15f, 30f, 1f, "MissileFire");
+			go.GetComponent<Rigidbody>().drag = 1.5f;
+			go.GetComponent<Rigidbody>().angularDrag = 3f;
 			return go;
 		}
 		public static GameObject Mine() { return Projectile<Mine>("Mine", 0.5f, 0f, 0f, "MineDrop"); }

@@ -1,7 +1,8 @@
 // The host's entry point: registers the scenes and prefabs the Unity editor would hold, loads "FrontEnd" and plays
 // a quick race as a player would (button taps through onClick, a touch held on the thrust panel), printing what the
 // game shows: the pages, the HUD and panel texts (the game's own Debug.Log lines are printed by the engine).
-// With the argument "tournament" it plays the tournament's first event from the map instead and comes back to the map.
+// With the argument "tournament" it plays the tournament's first event from the map instead and comes back to the map;
+// with "tutorial" it plays the quick race on the Tutorial level.
 // Exit code 0 when the race results were shown and the front end (or map) came back, 1 otherwise.
 using System;
 using System.Collections.Generic;
@@ -40,8 +41,10 @@ namespace Example
 		{
 			try
 			{
-				bool tournament = args.Length > 0 && args[0] == "tournament";
-				return (tournament ? PlayTournamentEvent() : PlayQuickRace()) ? 0 : 1;
+				string mode = args.Length > 0 ? args[0] : "";
+				if (mode == "tournament")
+					return PlayTournamentEvent() ? 0 : 1;
+				return PlayQuickRace(mode == "tutorial" ? UnlockDB.UnlockableID.Level_Tutorial_A_ : UnlockDB.UnlockableID.Level_DownTown_A_) ? 0 : 1;
 			}
 			catch (HostTimeout e)
 			{
@@ -78,13 +81,19 @@ namespace Example
 			return fe;
 		}
 
-		public static bool PlayQuickRace()
+		public static bool PlayQuickRace(UnlockDB.UnlockableID level)
 		{
 			FrontEndController fe = StartToSinglePlayer();
 
-			// The credits, then close them.
+			// The credits, then close them; a look at the tournament map and back.
 			Tap(fe.m_pageSinglePlayer, "CreditsButton");
 			Tap(fe.m_modalDialog.m_button);
+			Tap(fe.m_pageSinglePlayer, "TournamentButton");
+			WaitUntil(() => SceneManager.GetActiveScene().name == "Tournament" && TournamentController.m_instance != null, 3f, "the tournament map");
+			Step(2);
+			Tap(UnityEngine.Object.FindObjectsOfType<Button>().First(b => b.name == "BackButton" && b.transform.parent.name == "TournamentUI"));
+			WaitUntil(() => SceneManager.GetActiveScene().name == "FrontEnd" && ActivePage() != null, 5f, "the front end");
+			fe = UnityEngine.Object.FindObjectOfType<FrontEndController>();
 
 			// Quick race: ship, weapon, livery, track.
 			Tap(fe.m_pageSinglePlayer, "QuickRaceButton");
@@ -106,6 +115,8 @@ namespace Example
 			WaitUntil(() => ActivePage() == fe.m_pageVehicle_Livery, 2f, "the livery page");
 			Say("Livery icons: " + string.Join(", ", Array.ConvertAll(fe.m_liveryIcons, i => i.m_liveryId.ToString())));
 			Tap(fe.m_pageVehicle_Livery, "Livery_0");
+			// A locked livery is refused and leaves the choice as it was.
+			Tap(fe.m_pageVehicle_Livery, "Livery_4");
 			Say("Livery: " + PersistentData.m_vehicleLiveryIndex);
 			Tap(fe.m_pageVehicle_Livery, "NextButton");
 			WaitUntil(() => ActivePage() == fe.m_pageTrack_Select, 2f, "the track page");
@@ -123,14 +134,14 @@ namespace Example
 				}
 			}
 			Say("Tracks: " + string.Join(", ", titles));
-			CompletionEvent midtown = Array.Find(fe.m_quickRaceEvents, e => e.m_trackName == UnlockDB.UnlockableID.Level_DownTown_A_);
-			Tap(midtown.GetComponent<Button>());
+			CompletionEvent track = Array.Find(fe.m_quickRaceEvents, e => e.m_trackName == level);
+			Tap(track.GetComponent<Button>());
 			Say("Track: " + PersistentData.m_frontEndTrackName + ", " + PersistentData.m_frontEndNumLaps + " laps, "
 				+ PersistentData.m_frontEndGameMode + ", " + PersistentData.m_competitors.Length + " racers");
 			Say("Level panel: \"" + fe.m_levelDescriptionPanel.m_title.text + "\": " + fe.m_levelDescriptionPanel.m_description.text);
 
 			Tap(fe.m_pageTrack_Select, "PlayButton");
-			string sceneName = UnlockDB.GetItem(UnlockDB.UnlockableID.Level_DownTown_A_).pathToActualResource;
+			string sceneName = UnlockDB.GetItem(level).pathToActualResource;
 			WaitUntil(() => SceneManager.GetActiveScene().name == sceneName && RaceController.m_globalController != null, 5f, "the level " + sceneName);
 
 			return Race() && BackToFrontEnd();
@@ -163,6 +174,10 @@ namespace Example
 			IAPDialogController iap = UnityEngine.Object.FindObjectOfType<IAPDialogController>();
 			if (iap != null)
 				Tap(iap.m_cancelButton);
+			// Race on the unpaid event: the error sound, and the map stays.
+			Tap(tc.m_raceButton);
+			Step(10);
+			Say("Race on " + tc.m_trackTitle.text + ": " + (tc.m_audioSource.lastOneShotClip != null ? tc.m_audioSource.lastOneShotClip.name : "no") + " sound, scene " + SceneManager.GetActiveScene().name);
 			// Drag the map back towards the first hex, twice, then tap it.
 			DragMap(tc, new Vector2(500f, 200f), new Vector2(800f, 550f));
 			DragMap(tc, new Vector2(500f, 200f), new Vector2(800f, 550f));
@@ -273,7 +288,7 @@ namespace Example
 			UIController ui = UnityEngine.Object.FindObjectOfType<UIController>();
 			RacerData player = rc.GetPlayer1();
 			Say("Race: " + rc.GetNumCompetitors() + " racers, " + rc.GetNumLaps() + " laps; player " + player.m_racerName
-				+ " starts " + player.m_startPosition + ", rivals " + string.Join(", ", Array.ConvertAll(Array.FindAll(rc.GetRacers(), r => !r.m_isPlayer),
+				+ " starts " + player.m_startPosition + " with " + player.Physics.GetPlayersPreferedWeapon() + ", rivals " + string.Join(", ", Array.ConvertAll(Array.FindAll(rc.GetRacers(), r => !r.m_isPlayer),
 				r => r.m_racerName + " (" + r.name.Replace("(Clone)", "") + ", grid " + r.m_startPosition + ")")));
 
 			// Hold thrust once the race is on.
@@ -284,9 +299,32 @@ namespace Example
 
 			float nextStatus = s_time + 5f;
 			Dictionary<RacerData, int> laps = new Dictionary<RacerData, int>();
+			HashSet<int> mines = new HashSet<int>();
 			while (!(ui.m_playerMessage.activeInHierarchy && ui.m_playerMessage.GetComponent<Text>().text.StartsWith("You came")))
 			{
+				// With a weapon and a racing target (the reticle's, or the rival behind for a mine), the player taps fire; then what became of the shot.
+				if (player.GetAmmoCount() > 0 && player.m_targetedObjectForWeapon != null && player.m_targetedObjectForWeapon.GetComponent<Rigidbody>().velocity.magnitude > 30f)
+				{
+					RacerData target = player.m_targetedObjectForWeapon.GetComponent<RacerData>();
+					float thrustBefore = target.Physics.m_maxForwardThrust;
+					int damaged = player.m_targetsDamaged;
+					Say("  Fire " + player.Physics.CurrentActiveWeapon() + " at " + target.m_racerName + ", " + (target.transform.position - player.transform.position).magnitude.ToString("0.0")
+						+ " m away at " + target.GetComponent<Rigidbody>().velocity.magnitude.ToString("0") + " m/s");
+					EngineHost.SetTouches(thrust, PanelTouch("FireButton", 0f, 0f, 2));
+					Step();
+					EngineHost.SetTouches(thrust);
+					for (int i = 0; i < 90 && player.m_targetsDamaged == damaged; i++)
+						Step();
+					Say("  " + (player.m_targetsDamaged > damaged ? "Hit " + target.m_racerName + ": hit glow " + target.Physics.m_hitWeapon.ToString("0.0")
+						+ ", top thrust " + thrustBefore.ToString("0.0") + " -> " + target.Physics.m_maxForwardThrust.ToString("0.0") : "No hit on " + target.m_racerName)
+						+ "; targets damaged " + player.m_targetsDamaged);
+				}
 				Step();
+				foreach (Mine m in UnityEngine.Object.FindObjectsOfType<Mine>())
+				{
+					if (mines.Add(m.GetInstanceID()) && m.GetAggressor() != null)
+						Say("  " + m.GetAggressor().m_racerName + " drops a mine");
+				}
 				foreach (RacerData r in rc.GetRacers())
 				{
 					int before;
@@ -302,7 +340,8 @@ namespace Example
 				{
 					nextStatus += 5f;
 					Say("  HUD: timer " + TextOf(ui.m_raceTimer) + ", position " + TextOf(ui.m_racePosition) + ", laps [" + TextOf(ui.m_lapTimes).Replace("\n", " ").Trim()
-						+ "], speed " + player.GetComponent<Rigidbody>().velocity.magnitude.ToString("0") + " m/s, height " + player.transform.position.y.ToString("0.00") + " m");
+						+ "], speed " + player.GetComponent<Rigidbody>().velocity.magnitude.ToString("0") + " m/s, height " + player.transform.position.y.ToString("0.00") + " m; turret shells in the air "
+						+ Array.FindAll(UnityEngine.Object.FindObjectsOfType<Bullet>(), b => b.GetAggressor() == null).Length);
 				}
 				if (s_time > 600f)
 					throw new HostTimeout("the player to finish");
@@ -421,7 +460,7 @@ namespace Example
 		}
 
 		// What the player sees change: scene, page, dialogs, the count-down and the player's messages.
-		static string s_scene, s_page, s_dialog, s_321, s_message, s_position;
+		static string s_scene, s_page, s_dialog, s_321, s_message, s_position, s_tutorial;
 
 		static void Watch()
 		{
@@ -482,6 +521,13 @@ namespace Example
 					s_message = m;
 					if (m != "")
 						Say("Message: " + m);
+				}
+				string tt = ui.m_tutorialTextPanel.activeInHierarchy ? ui.m_tutorialText.text : "";
+				if (tt != s_tutorial)
+				{
+					s_tutorial = tt;
+					if (tt != "")
+						Say("Tutorial text: " + tt + (GameObject.Find("Tutorial/ThrustSign") != null ? " (thrust sign up)" : " (thrust sign down)"));
 				}
 				string p = RaceController.m_globalController != null && RaceController.m_globalController.IsRacing() ? TextOf(ui.m_racePosition) : "";
 				if (p != s_position)

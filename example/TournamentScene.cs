@@ -125,6 +125,9 @@ namespace Example
 				AwardProgram.Condition("Win the race", AwardProgram.Compile(AwardProgram.BestPosition, Op.Pop2_Cmp_EQ_Push1, 1)),
 				AwardProgram.Condition("Finish the race in under 0:30", AwardProgram.Compile(AwardProgram.BestRaceTime, Op.Pop2_Cmp_LT_Push1, 30))
 			};
+			// A free event that races a forced weapon: no weapon choice, the player races missiles.
+			root.m_forcedWeapon = WeaponManager.WeaponType.Missile;
+			root.m_weaponSelectAvailable = false;
 			root.m_unlocks = new CompletionEvent.UnlockData[] {
 				Unlock(ID.HoverCar_A_Diffuse_Liv02, 1),
 				Unlock(ID.Level_DownTown_B_, 2),

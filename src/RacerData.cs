@@ -282,7 +282,7 @@ public class RacerData : MonoBehaviour, IComparable {
 			int bestSecs = (int)(bestTime / 60);
 			int bestMins = (int) (bestTime % 60);
 			float bestFrac = bestTime - Mathf.Floor(bestTime);
-			result += "Best " + bestLap.ToString() + ": " + bestSecs.ToString("00:") + bestMins.ToString("00") + bestFrac.ToString(".000") + "\n";
+			result += "Best " + bestLap.ToString() + ": " + bestSecs.ToString("00:") + bestMins.ToString("00") + Mathf.Min(bestFrac, 0.999f).ToString(".000") + "\n";
 		}
 		int start = m_lapTimes.Count - 3;
 		if( start < 1)
@@ -293,7 +293,7 @@ public class RacerData : MonoBehaviour, IComparable {
 			int secs = (int)(t / 60);
 			int mins = (int) (t % 60);
 			float frac = t - Mathf.Floor(t);
-			result += (i==0 ? "" : "\n") + "Lap " + i.ToString() + ": " + secs.ToString("00:") + mins.ToString("00") + frac.ToString(".000");
+			result += (i==0 ? "" : "\n") + "Lap " + i.ToString() + ": " + secs.ToString("00:") + mins.ToString("00") + Mathf.Min(frac, 0.999f).ToString(".000");
 		}
 		return result;
 	}

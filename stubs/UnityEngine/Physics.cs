@@ -104,6 +104,7 @@ namespace UnityEngine
 		public Vector3 angularVelocity { get { return m_angularVelocity; } set { m_angularVelocity = value; } }
 		public float mass { get { return m_mass; } set { m_mass = Math.Max(value, 1e-7f); } }
 		public bool useGravity { get { return m_useGravity; } set { m_useGravity = value; } }
+		public float angularDrag { get { return m_angularDrag; } set { m_angularDrag = Math.Max(0f, value); } }
 		public float drag { get { return m_drag; } set { m_drag = Math.Max(0f, value); } }
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public Vector3 centerOfMass { get { return m_centerOfMass; } set { m_centerOfMass = value; } }

@@ -1,8 +1,8 @@
-// Stand-in for Unity's UI system (UnityEngine.UI: Graphic, Image, Text, Selectable, Button, Slider, InputField,
+// Stand-in for Unity's UI system (UnityEngine.UI: Graphic, Image, Text, Selectable, Button, Slider, Toggle, InputField,
 // VertexHelper; and in UnityEngine: Canvas, UIVertex, RectTransformUtility), written for this game's calls.
 // Nothing is drawn: Graphics keep their state and, when dirty, are rebuilt through OnPopulateMesh into a
 // VertexHelper by Canvas.ForceUpdateCanvases (the frame loop calls it each frame). The host clicks buttons
-// (onClick / OnPointerClick), sets slider values and input-field text as a player would.
+// (onClick / OnPointerClick), sets slider values, toggles and input-field text as a player would.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -341,6 +341,42 @@ namespace UnityEngine.UI
 			m_Value = v;
 			if (sendCallback && m_OnValueChanged != null)
 				m_OnValueChanged.Invoke(v);
+		}
+	}
+
+	// A tap flips isOn; a change calls onValueChanged with the new value.
+	public class Toggle : Selectable
+	{
+		[Serializable]
+		public class ToggleEvent : UnityEvent<bool>
+		{
+		}
+
+		[SerializeField]
+		bool m_IsOn;
+		[SerializeField]
+		ToggleEvent m_OnValueChanged = new ToggleEvent();
+
+		protected Toggle()
+		{
+		}
+
+		public bool isOn
+		{
+			get { return m_IsOn; }
+			set
+			{
+				if (m_IsOn == value)
+					return;
+				m_IsOn = value;
+				m_OnValueChanged.Invoke(value);
+			}
+		}
+
+		public ToggleEvent onValueChanged
+		{
+			get { return m_OnValueChanged; }
+			set { m_OnValueChanged = value; }
 		}
 	}
 

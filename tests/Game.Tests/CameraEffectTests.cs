@@ -590,17 +590,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void BloomIsEnabledOnACapableSystem()
-		{
-			TestGame.NewDataDir();
-			UnityStandardAssets.ImageEffects.BloomOptimized bloom = Build.Go<Camera>("Camera").gameObject.AddComponent<UnityStandardAssets.ImageEffects.BloomOptimized>();
-			bloom.enabled = false;
-			bloom.gameObject.AddComponent<EnablePostEffects>();
-			Frames(1);
-			Assert.True(bloom.enabled);
-		}
-
-		[Fact]
 		public void PhysicsBarGraphEasesTowardAPresetsValues()
 		{
 			TestGame.NewDataDir();

@@ -269,8 +269,15 @@ namespace Game.Tests
 			AssertOn(shipA.gameObject, fe.m_vehicleSelectionHighlight);
 			AssertOn(machineGun.gameObject, fe.m_weaponSelectionHighlight);
 
-			// Locked only (paid for: no pack): the error sound and nothing else.
+			// A locked livery leaves the chosen one.
 			Program.Tap(fe.m_pageVehicle_Shell, "NextButton");
+			ID livery = PersistentData.m_vehicleLiveryIndex;
+			Program.Tap(fe.m_pageVehicle_Livery, "Livery_4");
+			Assert.Same(fe.m_buttonError, audio.lastOneShotClip);
+			Assert.Equal(livery, PersistentData.m_vehicleLiveryIndex);
+			Program.Tap(iap.m_cancelButton);
+
+			// Locked only (paid for: no pack): the error sound and nothing else.
 			Program.Tap(fe.m_pageVehicle_Livery, "NextButton");
 			Assert.Same(fe.m_pageTrack_Select, Program.ActivePage());
 			ID track = PersistentData.m_frontEndTrackName;

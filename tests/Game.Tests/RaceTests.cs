@@ -545,11 +545,18 @@ namespace Game.Tests
 			Assert.Equal(0.25f, PlayerPrefs.GetFloat("GMMusicVolume", 0f));
 			Assert.Equal(0.75f, PlayerPrefs.GetFloat("GMSfxVolume", 0f));
 
-			// Debug menu: a physics preset on every ship.
+			// Debug menu: the speed readout and raycast engine glows switched on, then a physics preset on every ship.
 			Program.Tap(ui.m_menuPanel, "DebugButton");
+			foreach (string toggle in new[] { "SpeedToggle", "RaycasterShadowsToggle" })
+				ui.m_debugMenuPanel.GetComponentsInChildren<Toggle>().First(t => t.name == toggle).isOn = true;
+			Assert.All(rc.GetRacers(), r => Assert.True(r.Physics.m_raycastBasedShadows[0].gameObject.activeSelf && !r.Physics.m_projectorBasedShadows[0].gameObject.activeSelf));
 			Program.Tap(Labelled(ui.m_physicsButtonPanel, "SampleDrifty"));
 			Assert.All(rc.GetRacers(), r => Assert.Equal("SampleDrifty", r.Physics.m_currentPresetName));
 			Assert.False(rc.IsPaused());
+			Program.Step(2);
+			Assert.EndsWith("mph", ui.m_debugLinearSpeedText.text);
+			// bloom on the game camera of this capable system
+			Assert.True(UnityEngine.Object.FindObjectOfType<UnityStandardAssets.ImageEffects.BloomOptimized>().enabled);
 
 			// Restart: the level again, counted, with the camera chosen.
 			int restarts = PersistentData.m_numRestarts;
@@ -653,6 +660,13 @@ namespace Game.Tests
 			Assert.Equal(new[] { a, r[3], r[2], r[1] }, rc.GetRacers());
 			Assert.Equal(new[] { 1, 2, 3, 4 }, rc.GetRacers().Select(x => x.CurrentRacePosition));
 			Assert.Same(r[2], rc.GetRacerAtPosition(3));
+
+			// A fraction of a second is never rounded up into the seconds.
+			r[1].AddLapTime(2f);
+			r[1].AddLapTime(14.9996f);
+			Assert.Equal("\nLap 1: 00:12.999", r[1].LapTimeString());
+			Assert.Equal("00:11.99", RaceController.TimeToString(11.996f));
+			Assert.Equal("01:00.999", RaceController.TimeToString_Thousandths(60.9996f));
 
 			int[] n = { 1, 2, 3, 4, 11, 12, 13, 21, 22, 23, 101, 111, 112 };
 			string[] ordinal = { "1st", "2nd", "3rd", "4th", "11th", "12th", "13th", "21st", "22nd", "23rd", "101st", "111th", "112th" };

@@ -237,17 +237,19 @@ namespace Game.Tests
 			Program.Step(2);
 			tc = TournamentController.m_instance;
 
-			// a locked event refuses
-			Program.TapMap(tc, Hex(TutorialGuid));
-			Program.Tap(tc.m_raceButton);
-			Assert.Same(tc.m_buttonError, tc.m_audioSource.lastOneShotClip);
-			Program.Step(5);
-			Assert.Equal("Tournament", SceneManager.GetActiveScene().name);
+			// a locked event refuses, and so does an open one while it is unpaid
+			foreach (string refused in new[] { TutorialGuid, DocklandsGuid })
+			{
+				Program.TapMap(tc, Hex(refused));
+				Program.Tap(tc.m_raceButton);
+				Assert.Same(tc.m_buttonError, tc.m_audioSource.lastOneShotClip);
+				Program.Step(5);
+				Assert.Equal("Tournament", SceneManager.GetActiveScene().name);
+			}
+			Program.Tap(tc.m_iapDialogController.m_cancelButton);
 
 			CompletionEvent root = Hex(RootGuid);
 			PlayerPrefs.SetFloat("GlobalDifficulty", 0.75f);
-			root.m_forcedWeapon = WeaponManager.WeaponType.Missile;
-			root.m_weaponSelectAvailable = false;
 			root.m_gameSubName = "Sub";
 			Program.TapMap(tc, root);
 			tc.m_raceButton.onClick.Invoke();	// what it sets, before the front end starts

@@ -303,7 +303,7 @@ namespace Game.Tests
 		{
 			Restart();
 			SavedDataTests.FreshStart();
-			TournamentController.m_tournamentRaceGUID = null;
+			TournamentController.m_tournamentRaceGUID = TournamentScene.RootGuid;	// as a visit to the map leaves it: the quick race clears it
 			TournamentController.m_isInTournament = false;
 			TextWriter console = Console.Out;
 			StringWriter log = new StringWriter();

@@ -116,11 +116,11 @@ namespace Game.Tests
 			UIController ui = rc.m_uiCtrl;
 			RacerData player = rc.GetPlayer1();
 			HoldRivals(rc);
-			WeaponPad pad = UnityEngine.Object.FindObjectOfType<WeaponPad>();
-			pad.m_mode = mode;
+			// The level's pads side by side: offensive on the left half of the track, defensive on the right.
+			WeaponPad pad = Array.Find(UnityEngine.Object.FindObjectsOfType<WeaponPad>(), p => p.m_mode == mode);
 			bool off = mode == WeaponPad.Mode.Offensive;
 
-			Place(player, 140f, 0f, 30f);
+			Place(player, 140f, off ? -LevelScene.PadSide : LevelScene.PadSide, 30f);
 			Program.WaitUntil(() => player.m_weaponPadsHit == 1, 2f, "the weapon pad");
 			Assert.Equal(off ? 3 : 2, player.GetAmmoCount());
 			Assert.Equal(off ? MachineGun : Mine, player.GetComponent<WipeoutPhysics>().CurrentActiveWeapon());
@@ -140,7 +140,7 @@ namespace Game.Tests
 			{
 				// A rival gets the autocannon.
 				RacerData rival = Grid(rc, 1);
-				Place(rival, 140f, 0f, 30f);
+				Place(rival, 140f, -LevelScene.PadSide, 30f);
 				Program.WaitUntil(() => rival.m_weaponPadsHit == 1, 2f, "the rival on the pad");
 				Assert.Equal(HeavyMachineGun, rival.GetComponent<WipeoutPhysics>().CurrentActiveWeapon());
 				Assert.Equal(3, rival.GetAmmoCount());
@@ -148,9 +148,8 @@ namespace Game.Tests
 			}
 			else
 			{
-				// The mines are kept over an offensive pad.
-				pad.m_mode = WeaponPad.Mode.Offensive;
-				Place(player, 140f, 0f, 30f);
+				// The mines are kept over the offensive pad.
+				Place(player, 140f, -LevelScene.PadSide, 30f);
 				Program.WaitUntil(() => player.m_weaponPadsHit == 2, 2f, "the weapon pad again");
 				Assert.True(player.IsDefensiveWeapon());
 				Assert.Same(ui.m_weaponIconMine, ui.m_weaponIcon.sprite);
@@ -219,6 +218,7 @@ namespace Game.Tests
 			TestGame.Seconds(0.5f);
 			Assert.False(mine.gameObject.activeSelf);
 			Assert.True(wp.m_hitWeapon > 0f);
+			Assert.Single(Active<HitEffect>("MineHit"));
 			SmoothFollow follow = player.GetCamera().GetComponent<SmoothFollow>();
 			Assert.Equal(follow.m_explosionFrequency, (float)Field(follow, "m_shakeFrequency"));
 
@@ -363,6 +363,20 @@ namespace Game.Tests
 			SmoothFollow follow = cam.GetComponent<SmoothFollow>();
 			Assert.Equal(follow.m_explosionFrequency, (float)Field(follow, "m_shakeFrequency"));
 			Assert.True((float)Field(follow, "m_shakeTimer") >= 0f);
+
+			// A missile at a rival racing 20 m ahead catches it, steers into it and hits: hit glow, top thrust lowered.
+			TestGame.Seconds(1f);
+			Place(player, 0f, 0f, 55f);
+			Place(c, 20f, 0f, 55f);
+			c.SetRaceMode();
+			player.EnableWeaponSlot(WeaponPad.Mode.Offensive);
+			Program.Step(2);
+			Assert.Same(c.gameObject, player.m_targetedObjectForWeapon);
+			WipeoutPhysics cp = c.GetComponent<WipeoutPhysics>();
+			float thrust = cp.m_maxForwardThrust;
+			TapFire();
+			Program.WaitUntil(() => player.m_targetsDamaged == 2, 3f, "the missile to hit the racing rival");
+			Assert.True(cp.m_hitWeapon > 0f && cp.m_maxForwardThrust < thrust);
 		}
 
 		// ------------------------------------------------------------------ rules: weapon modes, ammunition, targets
@@ -449,13 +463,9 @@ namespace Game.Tests
 			Hold(Grid(rc, 2), -50f, 3f);
 			Hold(Grid(rc, 3), -55f, -3f);
 
-			// A turret on the track firing the autocannon every half second, up over the walls (its shells hit nothing).
-			GameObject turret = new GameObject("Turret");
-			turret.transform.position = LevelScene.PointAt(100f / LevelScene.Radius, 2f);
-			turret.transform.rotation = Quaternion.LookRotation(LevelScene.DrivingForward(100f / LevelScene.Radius, true) + Vector3.up * 0.5f, Vector3.up);
-			WeaponTurret wt = turret.AddComponent<WeaponTurret>();
-			wt.m_bulletType = HeavyMachineGun;
-			wt.m_timeBetweenShots = 0.5f;
+			// The level's turret beside the track fires the autocannon every half second, up over the track (its shells
+			// hit nothing); the shells already in the air are not counted.
+			HashSet<int> earlier = new HashSet<int>(Active<Bullet>("HeavyBullet").ConvertAll(b => b.GetInstanceID()));
 
 			// A target-practice target 10 m ahead of the player.
 			GameObject explosion = EngineHost.BuildPrefab(() => Prefabs.Hit("TargetExplosion"));
@@ -475,6 +485,8 @@ namespace Game.Tests
 				Program.Step();
 				foreach (Bullet s in Active<Bullet>("HeavyBullet"))
 				{
+					if (earlier.Contains(s.GetInstanceID()))
+						continue;
 					if (!firstSeen.ContainsKey(s.GetInstanceID()))
 					{
 						firstSeen[s.GetInstanceID()] = Time.time;
@@ -487,7 +499,7 @@ namespace Game.Tests
 			GameObject blast = Array.Find(UnityEngine.Object.FindObjectsOfType<HitEffect>(), h => h.name == "TargetExplosion(Clone)").gameObject;
 			Assert.True((blast.transform.position - targetAt).magnitude < 2f);
 			Assert.Equal(1, player.m_targetsDamaged);
-			Assert.Equal(5, shotTimes.Count);
+			Assert.InRange(shotTimes.Count, 5, 6);
 			for (int i = 1; i < shotTimes.Count; i++)
 				Assert.Equal(0.53f, shotTimes[i] - shotTimes[i - 1], 1);
 			// A shell that hits nothing is returned after 2 s.

@@ -598,7 +598,7 @@ public class TournamentController : EventTrigger
 
     public void OnRace()                                    
     {
-        if (m_selectedEvent.IsLocked)                           
+        if (m_selectedEvent.IsLocked || m_selectedEvent.IsPurchased == false)   
         {
             PlayAudio(m_buttonError);                           
             return;                                             

@@ -561,14 +561,14 @@ public class RaceController : MonoBehaviour {
 		int minutes = (int) (sec / 60.0f);
 		int seconds = (int) (sec % 60.0f);
 		float frame = sec - Mathf.Floor(sec);
-		return minutes.ToString("00:") + seconds.ToString("00") + frame.ToString(".00");
+		return minutes.ToString("00:") + seconds.ToString("00") + Mathf.Min(frame, 0.99f).ToString(".00");
 	}
 	
 	public static string TimeToString_Thousandths(float sec) {
 		int minutes = (int) (sec / 60.0f);
 		int seconds = (int) (sec % 60.0f);
 		float frame = sec - Mathf.Floor(sec);
-		return minutes.ToString("00:") + seconds.ToString("00") + frame.ToString(".000");
+		return minutes.ToString("00:") + seconds.ToString("00") + Mathf.Min(frame, 0.999f).ToString(".000");
 	}
 	
 	private void UpdateRacePositions() {

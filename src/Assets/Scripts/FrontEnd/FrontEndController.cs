@@ -427,6 +427,7 @@ public class FrontEndController : MonoBehaviour {
 		if (PersistentData.m_uiMode == "tournament") {
 			Invoke("LoadTournament",0.5f);
 		} else if (PersistentData.m_uiMode == "quickrace") {
+			TournamentController.ClearTournament();
 			PersistentData.m_tournamentForcedWeapon = WeaponManager.WeaponType.None;
 			PersistentData.m_frontEndGameMode = CompletionEvent.GameMode.COMBAT_RACE;
 			PersistentData.m_frontEndAllowWeaponSelect = true;
@@ -670,12 +671,12 @@ public class FrontEndController : MonoBehaviour {
 	
 
 	public void SetVehicleLivery(UnlockDB.UnlockableID s) {
-		PersistentData.m_vehicleLiveryIndex = s;
 
 
 		if (!CheckUnlockableIsSelectable(s)) {
 			return;
 		}
+		PersistentData.m_vehicleLiveryIndex = s;
 		
 		Log("SetVehicleLivery " + s);
 		PersistentData.m_vehicleLivery = LoadTextureResource(UnlockDB.GetItem(s).pathToActualResource);

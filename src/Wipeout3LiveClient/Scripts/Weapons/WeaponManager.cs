@@ -123,7 +123,7 @@ public class WeaponManager : MonoBehaviour
         m_bulletHit.CreateItems(50, m_bulletHitPrefab);
         m_heavyBulletHit.CreateItems(50, m_heavyBulletHitPrefab);
         m_missileHit.CreateItems(16, m_missileHitPrefab);
-        m_mineHit.CreateItems(32, m_missileHitPrefab);             
+        m_mineHit.CreateItems(32, m_mineHitPrefab);             
 
         m_wallSparksCache.CreateItems(16, m_wallSparksPrefab);
     }     
