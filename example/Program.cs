@@ -144,6 +144,21 @@ namespace Example
 			string sceneName = UnlockDB.GetItem(level).pathToActualResource;
 			WaitUntil(() => SceneManager.GetActiveScene().name == sceneName && RaceController.m_globalController != null, 5f, "the level " + sceneName);
 
+			// The in-race menu's debug panel: the speed readout and the raycast engine glows switched on.
+			Step(30);
+			UIController ui = UnityEngine.Object.FindObjectOfType<UIController>();
+			Tap(ui.m_inGameMenuButton);
+			Tap(ui.m_menuPanel, "DebugButton");
+			foreach (Toggle t in ui.m_debugMenuPanel.GetComponentsInChildren<Toggle>())
+			{
+				if (t.name == "SpeedToggle" || t.name == "RaycasterShadowsToggle")
+					t.isOn = true;
+			}
+			Tap(ui.m_debugMenuPanel, "BackButton");
+			Say("Debug: speed readout " + (ui.m_debugLinearSpeedText.gameObject.activeInHierarchy ? "shown" : "hidden") + ", raycast engine glows on "
+				+ Array.FindAll(UnityEngine.Object.FindObjectsOfType<EngineGlowRaycaster>(), g => g.gameObject.activeSelf).Length + " ships; bloom "
+				+ (UnityEngine.Object.FindObjectOfType<UnityStandardAssets.ImageEffects.BloomOptimized>().enabled ? "on" : "off"));
+
 			return Race() && BackToFrontEnd();
 		}
 
@@ -340,7 +355,7 @@ namespace Example
 				{
 					nextStatus += 5f;
 					Say("  HUD: timer " + TextOf(ui.m_raceTimer) + ", position " + TextOf(ui.m_racePosition) + ", laps [" + TextOf(ui.m_lapTimes).Replace("\n", " ").Trim()
-						+ "], speed " + player.GetComponent<Rigidbody>().velocity.magnitude.ToString("0") + " m/s, height " + player.transform.position.y.ToString("0.00") + " m; turret shells in the air "
+						+ "], speed " + player.GetComponent<Rigidbody>().velocity.magnitude.ToString("0") + " m/s" + (ui.m_debugLinearSpeedText.gameObject.activeInHierarchy ? " (readout " + ui.m_debugLinearSpeedText.text + ")" : "") + ", height " + player.transform.position.y.ToString("0.00") + " m; turret shells in the air "
 						+ Array.FindAll(UnityEngine.Object.FindObjectsOfType<Bullet>(), b => b.GetAggressor() == null).Length);
 				}
 				if (s_time > 600f)
