@@ -344,7 +344,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	// A tap flips isOn; a change calls onValueChanged with the new value.
+	// The host sets isOn as a player's tap would; a change calls onValueChanged with the new value.
 	public class Toggle : Selectable
 	{
 		[Serializable]
