@@ -159,7 +159,9 @@ namespace Example
 		}
 
 		// The Tutorial level's texts: one at the start (it puts up the thrust sign), one at GO (it gives the player
-		// missiles), and one at a gate across the track 50 m on (it takes the sign down), once.
+		// missiles), and one at a gate across the track 140 m on (it takes the sign down), once. The one text box shows
+		// each for its whole time: the start text ends before GO, 3 s after it, and a player holding thrust from GO
+		// reaches the gate after the GO text has ended.
 		static void BuildTutorialTexts()
 		{
 			Transform tutorial = Root("Tutorial").transform;
@@ -167,13 +169,13 @@ namespace Example
 			MeshChild("ThrustSignBoard", sign.transform, "TutorialSign");
 			sign.SetActive(false);
 			Tutorial(tutorial, "Tutorial_Start", TutorialText.WHEN_TO_DISPLAY.AT_START, TutorialText.WHAT_TO_DO.ENABLE_OBJECT,
-				"Hold the right side of the screen to thrust.", sign);
+				"Hold the right side of the screen to thrust.", sign).m_textTimeout = 2.5f;
 			Tutorial(tutorial, "Tutorial_Go", TutorialText.WHEN_TO_DISPLAY.AFTER_GO, TutorialText.WHAT_TO_DO.GIVE_PLAYER_WEAPON,
 				"Missiles armed: tap fire when the reticle locks on a rival.").m_weaponType = WeaponManager.WeaponType.Missile;
 			TutorialText gate = Tutorial(tutorial, "Tutorial_Gate", TutorialText.WHEN_TO_DISPLAY.ON_TRIGGER_ENTER, TutorialText.WHAT_TO_DO.DISABLE_OBJECT,
 				"Steer with the left side of the screen; brake with the buttons.", sign);
 			gate.m_displayTextOnce = gate.m_performActionOnce = true;
-			float a = 50f / Radius;
+			float a = 140f / Radius;
 			At(gate.gameObject, PointAt(a, 1.5f), Quaternion.LookRotation(DrivingForward(a, true), Vector3.up));
 			Box(gate.gameObject, Vector3.zero, new Vector3(2f * HalfWidth, 4f, 2f), null, true);
 		}

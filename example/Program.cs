@@ -540,6 +540,8 @@ namespace Example
 				string tt = ui.m_tutorialTextPanel.activeInHierarchy ? ui.m_tutorialText.text : "";
 				if (tt != s_tutorial)
 				{
+					if (tt == "" && s_tutorial != null)
+						Say("Tutorial text gone");
 					s_tutorial = tt;
 					if (tt != "")
 						Say("Tutorial text: " + tt + (GameObject.Find("Tutorial/ThrustSign") != null ? " (thrust sign up)" : " (thrust sign down)"));

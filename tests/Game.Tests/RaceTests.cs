@@ -60,7 +60,7 @@ namespace Game.Tests
 			PersistentData.m_timeDifficulty = new float[] { 31f, 32.25f, 33.5f };
 			if (before != null)
 				before();
-			SceneManager.LoadScene("Level_Downtown_A_");
+			SceneManager.LoadScene(UnlockDB.GetItem(PersistentData.m_frontEndTrackName).pathToActualResource);
 			Program.WaitUntil(() => RaceController.m_globalController != null, 5f, "the level");
 			Program.Step(2);
 			return RaceController.m_globalController;
@@ -459,10 +459,37 @@ namespace Game.Tests
 		[Fact]
 		public void TutorialTextsShowAndActAtStartAfterGoAndAtTheirTriggers()
 		{
-			RaceController rc = StartLevel(Mode.RACE, true, 3, PlayerAlone());
+			// The host's Tutorial level, thrust held from GO: its three texts come in turn, each up for its whole time.
+			RaceController rc = StartLevel(Mode.RACE, true, 3, PlayerAlone(), () => PersistentData.m_frontEndTrackName = UnlockDB.UnlockableID.Level_Tutorial_A_);
 			UIController ui = Ui();
-			RacerData p = rc.GetPlayer1();
 			Text text = ui.m_tutorialText;
+			TutorialText[] level = Array.ConvertAll(new[] { "Start", "Go", "Gate" }, n => GameObject.Find("Tutorial/Tutorial_" + n).GetComponent<TutorialText>());
+			List<string> seen = new List<string>();
+			string up = "";
+			float since = 0f;
+			Program.WaitUntil(() =>
+			{
+				if (rc.IsRacing())
+					EngineHost.SetTouches(Thrust());
+				string now = ui.m_tutorialTextPanel.activeInHierarchy ? text.text : "";
+				if (now != up)
+				{
+					if (up != "")
+						Assert.True(Time.time - since >= level.First(l => l.m_text == up).m_textTimeout, up + " up for " + (Time.time - since) + " s");
+					if (now != "")
+						seen.Add(now);
+					up = now;
+					since = Time.time;
+				}
+				return seen.Count == 3 && up == "";
+			}, 20f, "the tutorial texts");
+			Assert.Equal(level.Select(l => l.m_text), seen);
+
+			// Texts of the test's own on Midtown.
+			rc = StartLevel(Mode.RACE, true, 3, PlayerAlone());
+			ui = Ui();
+			RacerData p = rc.GetPlayer1();
+			text = ui.m_tutorialText;
 			GameObject sign = new GameObject("Sign"), sign2 = new GameObject("Sign2");
 			sign.SetActive(false);
 			sign2.SetActive(false);
