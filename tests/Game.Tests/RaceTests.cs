@@ -485,7 +485,7 @@ namespace Game.Tests
 			}, 20f, "the tutorial texts");
 			Assert.Equal(level.Select(l => l.m_text), seen);
 
-			// Texts of the test's own on Midtown.
+			// The test's own texts on Midtown: the give-mine, trigger-leave and once-only cases the Tutorial level lacks.
 			rc = StartLevel(Mode.RACE, true, 3, PlayerAlone());
 			ui = Ui();
 			RacerData p = rc.GetPlayer1();
