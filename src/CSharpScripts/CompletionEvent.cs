@@ -201,7 +201,7 @@ public class CompletionEvent : MonoBehaviour {
 		{
 			bool isPurchased = UnlockDB.IsPurchased(m_inAppPurchaseID);
 
-			if (m_isLocked || m_parentGroup.IsLocked || !isPurchased)
+			if (m_isLocked || (m_parentGroup != null && m_parentGroup.IsLocked) || !isPurchased)
 			{
 				m_icon.material = instance.m_completionEventLocked;
 

@@ -109,7 +109,7 @@ public class FileHelpers
 					currentLongString += "," + value;
 				}
 			}
-			else if (value.StartsWith("\"") && value.EndsWith("\""))
+			else if (value.Length > 1 && value.StartsWith("\"") && value.EndsWith("\""))
 			{
 				if (value.EndsWith("\"\"") && !value.EndsWith("\"\"\"") && value != "\"\"")
 				{
@@ -121,7 +121,7 @@ public class FileHelpers
 					outStrings.Add(value.Substring(1, value.Length - 2));
 				}
 			}
-			else if (value.StartsWith("\"") && !value.EndsWith("\""))
+			else if (value.StartsWith("\"") && (value.Length == 1 || !value.EndsWith("\"")))
 			{
 				withinStringToken = true;
 				currentLongString += value.Substring(1);

@@ -289,6 +289,9 @@ namespace Game.Tests
 			Assert.Equal(track, PersistentData.m_frontEndTrackName);
 			Program.Step(30);
 			AssertOn(Array.Find(fe.m_quickRaceEvents, e => e.m_trackName == track).gameObject, fe.m_trackSelectionHighlight);
+			// Nor does choosing it to load start the race.
+			fe.SetTrackAndLoad(ID.Level_DownTown_B_);
+			Assert.Same(fe.m_pageTrack_Select, Program.ActivePage());
 		}
 
 		[Fact]
@@ -334,7 +337,7 @@ namespace Game.Tests
 			Program.Step();
 		}
 
-		// PlayGame for a ship whose times the event lacks: the error lists the shells the event defines, no level loads.
+		// PlayGame for a ship whose times the event lacks: the error lists the shells the event defines, the first one's times are raced.
 		[Fact]
 		public void PlayGameWithoutTimesForTheShipLogsTheDefinedShells()
 		{
@@ -345,7 +348,8 @@ namespace Game.Tests
 			fe.SetTrack(ID.Level_DownTown_A_);
 			string log = TestGame.Logged(() => { fe.PlayGame(); Program.Step(30); });
 			Assert.Contains("Error: Difficulty times for vehicle shell HoverCar_A_ could not be found for this event\nShells defined are\n    HoverCar_B_\n", log);
-			Assert.Equal("FrontEnd", SceneManager.GetActiveScene().name);
+			Assert.Equal(midtown.m_timeDifficulty[0].Get1stPlaceTime(PersistentData.GetPlayerPrefs_GlobalDifficulty()), PersistentData.m_timeDifficulty[0]);
+			Assert.Equal("Level_Downtown_A_", SceneManager.GetActiveScene().name);
 		}
 
 		[Fact]

@@ -133,6 +133,10 @@ namespace Game.Tests
 			SceneManager.LoadScene("Tournament");
 			Program.Step(3);
 			Assert.Equal("Midtown", TournamentController.m_instance.m_trackTitle.text);
+			TournamentController.m_tournamentRaceGUID = "no-such-event";	// back from a race of an event not on the map
+			SceneManager.LoadScene("Tournament");
+			Program.Step(3);
+			Assert.Equal("Midtown", TournamentController.m_instance.m_trackTitle.text);
 		}
 
 		[Fact]

@@ -159,7 +159,14 @@ public class TournamentController : EventTrigger
         // We disable audio playback when moving the hex to the 
         // last picked, so we don't hear a bunch of clicking
         m_selectionAudioEnabled = false;                
-        Load_TournamentData(TournamentSerialiseMode.SCENE);
+        try
+        {
+            Load_TournamentData(TournamentSerialiseMode.SCENE);
+        }
+        catch (EndOfStreamException)
+        {
+            Debug.Log("TournamentController : Progress file at " + GetFilePath() + " ends early");
+        }
 
         // The hex to be selected is the last selected event
         // stored in the player prefs, unless...
@@ -191,7 +198,7 @@ public class TournamentController : EventTrigger
         {
             CompletionEvent result = UpdateUserProgress();      
             m_tournamentRaceGUID = string.Empty;                
-            SetSelection(result);
+            SetSelection(result != null ? result : m_rootEvent);
             SnapToSelection();                                  
         }
 
@@ -699,7 +706,7 @@ public class TournamentController : EventTrigger
         // Recover progress settings
         if (File.Exists(GetFilePath()) == true)             
         {
-            FileStream f = File.OpenRead(GetFilePath());    
+            using FileStream f = File.OpenRead(GetFilePath());
             if (f == null)                                  
             {
                 Debug.Log("TournamentController : Unable to open progress file at " + GetFilePath());  
@@ -708,7 +715,7 @@ public class TournamentController : EventTrigger
             Debug.Log("TournamentController : Opened progress file at " + GetFilePath());   
 
             long len = f.Length;                            
-            BinaryReader r = new BinaryReader(f);           
+            using BinaryReader r = new BinaryReader(f);     
             int version = r.ReadInt32();                                                    
             if (version > 1)                                
             {
@@ -765,13 +772,13 @@ public class TournamentController : EventTrigger
 
     static void Save_TournamentData(List<TournamentRecord> input)                       
     {
-        FileStream f = File.Create(GetFilePath());          
+        using FileStream f = File.Create(GetFilePath());    
         if (f == null)                                      
         {
             return;                                         
         }
 
-        BinaryWriter w = new BinaryWriter(f);               
+        using BinaryWriter w = new BinaryWriter(f);         
         w.Write(2);                                         
         w.Write(m_selectedGUID);                            
         if (input == null)                                  

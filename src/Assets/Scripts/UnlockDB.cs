@@ -510,6 +510,7 @@ public class UnlockDB
     /// </summary>
     public static void ClearProgress()
     {
+        Init();
         string filepath = GetFilePath();
         if(File.Exists(filepath) == true)
         {
@@ -531,13 +532,13 @@ public class UnlockDB
         {
             RNG rng = new RNG();
 
-            FileStream file = File.OpenRead(path);
+            using FileStream file = File.OpenRead(path);
             if (file == null)
             {
                 return;
             }
 
-            BinaryReader bfile = new BinaryReader(file);
+            using BinaryReader bfile = new BinaryReader(file);
             rng.UnScrambleInt(bfile);
             int numUnlocks  = rng.UnScrambleInt(bfile);
             for(int i = 0; i < numUnlocks; ++i)
@@ -576,10 +577,10 @@ public class UnlockDB
 
         string path = GetFilePath();
         
-        FileStream file = File.Create(path);
+        using FileStream file = File.Create(path);
         if (file != null)
         {
-            BinaryWriter bfile = new BinaryWriter(file);
+            using BinaryWriter bfile = new BinaryWriter(file);
 
             rng.Scramble(0, bfile);
             rng.Scramble(m_displayToUser.Count, bfile);

@@ -480,7 +480,8 @@ public class FrontEndController : MonoBehaviour {
 			}
 			Debug.LogError(shells);
 			shellIndex = 0;
-		} else {
+		}
+		if (PersistentData.m_selectedEventTimeDifficulty.Length > 0) {
 			PersistentData.m_timeDifficulty = new float[3];
 			PersistentData.m_timeDifficulty[0] = PersistentData.m_selectedEventTimeDifficulty[shellIndex].Get1stPlaceTime(PersistentData.GetPlayerPrefs_GlobalDifficulty());
 			PersistentData.m_timeDifficulty[1] = PersistentData.m_selectedEventTimeDifficulty[shellIndex].Get2ndPlaceTime(PersistentData.GetPlayerPrefs_GlobalDifficulty());
@@ -538,9 +539,9 @@ public class FrontEndController : MonoBehaviour {
 		}
 	}
 
-	public void SetTrack(UnlockDB.UnlockableID s) {
+	public bool SetTrack(UnlockDB.UnlockableID s) {
 		if (!CheckUnlockableIsSelectable(s)) {
-			return;
+			return false;
 		}
 
 		CompletionEvent evt = GetQuickRaceCompletionEvent(s);
@@ -559,6 +560,7 @@ public class FrontEndController : MonoBehaviour {
 		
 
 		PlayAudio(m_buttonSelect);
+		return true;
 	}
 
 	CompletionEvent GetQuickRaceCompletionEvent(UnlockDB.UnlockableID trackName) {
@@ -571,8 +573,9 @@ public class FrontEndController : MonoBehaviour {
 	}
 
 	public void SetTrackAndLoad(UnlockDB.UnlockableID s) {
-		SetTrack(s);
-		PlayGame();
+		if (SetTrack(s)) {
+			PlayGame();
+		}
 	}
 
 	public void SetVehicleShell_HoverCar_A_() {}
