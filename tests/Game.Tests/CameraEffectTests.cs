@@ -642,17 +642,21 @@ namespace Game.Tests
 			foreach (float f in new[] { 9f, 0f, 1f, 2f, 4f })
 				line.AddPoint(f);
 			Frames(1);
-			Assert.Equal(12, (int)typeof(Graphic).GetField("m_BuiltVertexCount", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(line));
+			Assert.Equal(20, (int)typeof(Graphic).GetField("m_BuiltVertexCount", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(line));
 
 			// The last four points, oldest first, across the graph from the left; heights scaled over -1 .. 9.
+			// A joint quad between each two segments closes the gap from one's end to the next's start.
 			UIVertex[] v = LineMesh(line);
-			Assert.Equal(12, v.Length);
+			Assert.Equal(20, v.Length);
 			Vector2[] points = { new Vector2(-100f, -40f), new Vector2(-50f, -30f), new Vector2(0f, -20f), new Vector2(50f, 0f) };
 			for (int q = 0; q < 3; q++)
 			{
-				Near(points[q], (v[4 * q].position + v[4 * q + 1].position) * 0.5f, 1e-3f, "segment " + q + " start");
-				Near(points[q + 1], (v[4 * q + 2].position + v[4 * q + 3].position) * 0.5f, 1e-3f, "segment " + q + " end");
-				Assert.Equal(2f, (v[4 * q].position - v[4 * q + 1].position).magnitude, 3);
+				Near(points[q], (v[8 * q].position + v[8 * q + 1].position) * 0.5f, 1e-3f, "segment " + q + " start");
+				Near(points[q + 1], (v[8 * q + 2].position + v[8 * q + 3].position) * 0.5f, 1e-3f, "segment " + q + " end");
+				Assert.Equal(2f, (v[8 * q].position - v[8 * q + 1].position).magnitude, 3);
+				if (q < 2)	// the joint: this segment's end corners, then the next one's start corners
+					for (int j = 0; j < 4; j++)
+						Assert.Equal(v[8 * q + (j < 2 ? 2 : 6) + j].position, v[8 * q + 4 + j].position);
 			}
 		}
 

@@ -97,6 +97,8 @@ public class GrabLayers : MonoBehaviour
         RenderTexture.active = null;
 
         byte[] bytes = screenShot.EncodeToPNG();
+        Destroy(rt);
+        Destroy(screenShot);
 
         System.IO.File.WriteAllBytes(filename, bytes);
         Debug.Log(string.Format("Took screenshot to: {0}", filename));

@@ -79,7 +79,7 @@ public class EffectTimer : MonoBehaviour {
             return 0;
         }
 
-        return m_currentTime / m_timeToLive;
+        return m_currentTime < m_timeToLive ? m_currentTime / m_timeToLive : 1;
     }
 
 }

@@ -101,6 +101,7 @@ public class UIController : MonoBehaviour
     InGameUIPage m_mode;
     Queue<AudioClip> m_queue = new Queue<AudioClip>();
     bool m_enableRTTButton = false;
+    int m_tutorialTextsShown;                       // Texts shown so far; a text's coroutine leaves the box to a newer one
     
     // Setting up stuff
     void Awake()
@@ -607,6 +608,7 @@ public class UIController : MonoBehaviour
 
     private System.Collections.IEnumerator TutorialText(string text, float timeout)
     {
+        int shown = ++m_tutorialTextsShown;
         m_tutorialText.text = text;
         m_tutorialTextPanel.SetActive(true);
 
@@ -620,6 +622,8 @@ public class UIController : MonoBehaviour
         {
             yield return new WaitForSeconds(0.25f);
         }
+        if (shown != m_tutorialTextsShown)
+            yield break;
 
         // Disappear
         PlayAudioClip(m_tutorialTextDisappear);

@@ -71,7 +71,7 @@ public class UILineRenderer : Graphic
     public void SetNumPoints(int x)
     {
         Points = new float[x];
-        start = 1;
+        start = 0;
         next = 0;
         TempPoints = new Vector2[Points.Length];
         for (int i = 0, n = TempPoints.Length, s = start; i < n; i++)
@@ -178,7 +178,7 @@ public class UILineRenderer : Graphic
 
             if (i > 1)
             {
-                SetVbo(vbo, new Vector2[] { old0, old1, p0, p1 }, uvs);
+                vbo.AddUIVertexQuad(SetVbo(vbo, new Vector2[] { old0, old1, p0, p1 }, uvs));
             }
 
             if (i == 1)
