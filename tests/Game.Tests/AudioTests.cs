@@ -106,6 +106,13 @@ namespace Game.Tests
 			Assert.False(intro.isPlaying || main.isPlaying);
 			Assert.Same(music, BackgroundMusic.m_instance);
 			Assert.Single(UnityEngine.Object.FindObjectsOfType<BackgroundMusic>());
+
+			// Back again while the cross-fade into the game still runs: the front-end loop plays on.
+			music.SetMode(BackgroundMusic.Mode.InGame);
+			Program.Step(10);
+			music.SetMode(BackgroundMusic.Mode.FrontEnd);
+			TestGame.Seconds(2f);
+			Assert.True(feLoop.isPlaying);
 		}
 
 		// ---------------------------------------------------------------- 2. engine sound

@@ -181,7 +181,8 @@ public class BackgroundMusic : MonoBehaviour
             currTime += Time.fixedDeltaTime;
         }
 
-        m_audSrc.Stop();
+        if (m_mode == Mode.InGame)
+            m_audSrc.Stop();
         m_fadeFEToGMState = FadeState.NoFade;
     }
 
