@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Loader;
 using Example;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -409,6 +410,10 @@ namespace Game.Tests
 			}
 			Assert.Contains("Error: Oscillator Stereo needs a mono audio clip", log.ToString());
 			Assert.Contains("Error: Oscillator NoClip needs a mono audio clip", log.ToString());
+
+			// A new process's sample manager, nothing loaded yet (as here, where no clip was taken): GO's update throws nothing.
+			Type fresh = new AssemblyLoadContext(null, true).LoadFromAssemblyPath(typeof(EngineSynth).Assembly.Location).GetType("SampleManager");
+			fresh.GetMethod("Update").Invoke(null, null);
 		}
 	}
 }

@@ -11,7 +11,7 @@ class SampleManager
         public SampleData() { ok = false; }
     }
     
-    static Dictionary<AudioClip, SampleData> m_data;
+    static Dictionary<AudioClip, SampleData> m_data = new Dictionary<AudioClip, SampleData>();
 
     public static float[] Load(AudioClip clip)
     {
