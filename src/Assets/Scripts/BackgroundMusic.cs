@@ -144,10 +144,11 @@ public class BackgroundMusic : MonoBehaviour
             m_channel.SetVolume(Mathf.Lerp(m_startGMPos, m_endGMPos, lerp));
             yield return new WaitForEndOfFrame();
 
-            currTime += Time.fixedDeltaTime;
+            currTime += Time.unscaledDeltaTime;
         }
 
-        m_channel.Stop();
+        if (m_mode == Mode.FrontEnd)
+            m_channel.Stop();
 
         m_fadeGMToFEState = FadeState.NoFade;
     }
@@ -178,7 +179,7 @@ public class BackgroundMusic : MonoBehaviour
             m_channel.SetVolume(Mathf.Lerp(m_startGMPos, m_endGMPos, lerp));
             yield return new WaitForEndOfFrame();
 
-            currTime += Time.fixedDeltaTime;
+            currTime += Time.unscaledDeltaTime;
         }
 
         if (m_mode == Mode.InGame)
@@ -210,7 +211,7 @@ public class BackgroundMusic : MonoBehaviour
 
             yield return new WaitForEndOfFrame();
 
-            currTime += Time.fixedDeltaTime;
+            currTime += Time.unscaledDeltaTime;
                 
         }
         // goto target position
@@ -310,7 +311,7 @@ public class BackgroundMusic : MonoBehaviour
         {
             if (m_inIntro)
             {
-                int numNewSamples = (int)(44100 * Time.fixedDeltaTime);
+                int numNewSamples = (int)(m_audioSource[(int)MusicChannelID.Intro].clip.frequency * Time.fixedDeltaTime);
                 int iTotalSamples = 0 + m_audioSource[(int)MusicChannelID.Intro].timeSamples + numNewSamples;
                 if (iTotalSamples >= m_audioSource[(int)MusicChannelID.Intro].clip.samples)
                 {

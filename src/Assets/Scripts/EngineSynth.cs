@@ -111,6 +111,7 @@ public class EngineSynth : MonoBehaviour {
                 if(m_sample == null || m_sample.channels > 1)
                 {
                     Debug.LogError("Oscillator " + m_name + " needs a mono audio clip");
+                    m_pb = new float[1];
                     return;
                 }
                 m_pbLengthFP = m_sample.samples << 8;
