@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Example;
 using UnityEngine;
@@ -204,6 +205,20 @@ namespace Game.Tests
 
 			Program.Tap(fe.m_pageVehicle_Shell, "Ship_" + ID.HoverCar_Speed_);
 			Assert.Equal(new[] { false, false, true }, Array.ConvertAll(fe.m_shipStats, s => s.activeSelf));
+
+			// A device with a comma decimal separator reads the same presets.
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				WipeoutPhysics.LoadPresets();
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
+			WipeoutPhysics.Data a = WipeoutPhysics.m_presetNameToData["HoverCar_A_"];
+			Assert.Equal(new[] { 0.25f, 8.45f }, new[] { a.m_steerSpinUp, a.m_groundEffectFadeOff.keys[0].value });
 		}
 
 		[Fact]

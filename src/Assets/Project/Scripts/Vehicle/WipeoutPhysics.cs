@@ -2,6 +2,7 @@
 #pragma warning disable 0219
 
 using System;
+using System.Globalization;
 using System.IO;
 using System.Collections.Generic;
 using UnityEngine;
@@ -2539,28 +2540,28 @@ public partial class WipeoutPhysics : MonoBehaviour
 				string[] toks = s.Split('=');
 				if (toks[0] == "steerInputMode")					{ m_steerInputMode = (WipeoutPhysics.SteerMode)(int.Parse(toks[1]));			}
 				else if (toks[0] == "useDigitalThrottle")			{ m_useDigitalThrottleInputs = bool.Parse(toks[1]);								}
-				else if (toks[0] == "stableForce")					{ m_stableForce = float.Parse(toks[1]);											}
-				else if (toks[0] == "stableForceD")					{ m_stableForceD = float.Parse(toks[1]);											}
-				else if (toks[0] == "stableForceL")					{ m_stableForceL = float.Parse(toks[1]);											}
-				else if (toks[0] == "groundEffectForce")			{ m_groundEffectForce = float.Parse(toks[1]);										}
-				else if (toks[0] == "groundEffectVerticalVelocityScale")			{ m_groundEffectVerticalVelocityScale = float.Parse(toks[1]);												}
-				else if (toks[0] == "maxElevatorForce")				{ m_maxElevatorForce = float.Parse(toks[1]);										}
-				else if (toks[0] == "brakeSpinUp")					{ m_brakeSpinUp = float.Parse(toks[1]);											}
-				else if (toks[0] == "brakeSpinDown")				{ m_brakeSpinDown = float.Parse(toks[1]);											}
-				else if (toks[0] == "maxBrakeForce")				{ m_maxBrakeForce = float.Parse(toks[1]);										}
-				else if (toks[0] == "steerSpinUp")					{ m_steerSpinUp = float.Parse(toks[1]);											}
-				else if (toks[0] == "steerSpinDown")				{ m_steerSpinDown = float.Parse(toks[1]);										}
-				else if (toks[0] == "maxTurnSpeed")					{ m_maxTurnSpeed = float.Parse(toks[1]);											}
-				else if (toks[0] == "steerDamping")					{ m_steerDamping = float.Parse(toks[1]);											}
-				else if (toks[0] == "thrustSpinUp")					{ m_thrustSpinUp = float.Parse(toks[1]);											}
-				else if (toks[0] == "maxForwardSpeed")				{ m_maxForwardThrust = float.Parse(toks[1]);										}
-				else if (toks[0] == "lateralDrag")					{ m_lateralDrag = float.Parse(toks[1]);											}
-				else if (toks[0] == "verticalDrag")					{ m_verticalDrag = float.Parse(toks[1]);										}
-				else if (toks[0] == "followCamDistance")			{ m_followCamDistance = float.Parse(toks[1]);									}
-				else if (toks[0] == "followCamHeight")				{ m_followCamHeight = float.Parse(toks[1]);										}
-				else if (toks[0] == "followCamHeightDamping")		{ m_followCamHeightDamping = float.Parse(toks[1]);								}
-				else if (toks[0] == "followCamRotationDamping")		{ m_followCamRotationDamping = float.Parse(toks[1]);							}
-				else if (toks[0] == "followCamFOV")					{ m_followCamFOV = float.Parse(toks[1]);										}
+				else if (toks[0] == "stableForce")					{ m_stableForce = float.Parse(toks[1], CultureInfo.InvariantCulture);											}
+				else if (toks[0] == "stableForceD")					{ m_stableForceD = float.Parse(toks[1], CultureInfo.InvariantCulture);											}
+				else if (toks[0] == "stableForceL")					{ m_stableForceL = float.Parse(toks[1], CultureInfo.InvariantCulture);											}
+				else if (toks[0] == "groundEffectForce")			{ m_groundEffectForce = float.Parse(toks[1], CultureInfo.InvariantCulture);										}
+				else if (toks[0] == "groundEffectVerticalVelocityScale")			{ m_groundEffectVerticalVelocityScale = float.Parse(toks[1], CultureInfo.InvariantCulture);												}
+				else if (toks[0] == "maxElevatorForce")				{ m_maxElevatorForce = float.Parse(toks[1], CultureInfo.InvariantCulture);										}
+				else if (toks[0] == "brakeSpinUp")					{ m_brakeSpinUp = float.Parse(toks[1], CultureInfo.InvariantCulture);											}
+				else if (toks[0] == "brakeSpinDown")				{ m_brakeSpinDown = float.Parse(toks[1], CultureInfo.InvariantCulture);											}
+				else if (toks[0] == "maxBrakeForce")				{ m_maxBrakeForce = float.Parse(toks[1], CultureInfo.InvariantCulture);										}
+				else if (toks[0] == "steerSpinUp")					{ m_steerSpinUp = float.Parse(toks[1], CultureInfo.InvariantCulture);											}
+				else if (toks[0] == "steerSpinDown")				{ m_steerSpinDown = float.Parse(toks[1], CultureInfo.InvariantCulture);										}
+				else if (toks[0] == "maxTurnSpeed")					{ m_maxTurnSpeed = float.Parse(toks[1], CultureInfo.InvariantCulture);											}
+				else if (toks[0] == "steerDamping")					{ m_steerDamping = float.Parse(toks[1], CultureInfo.InvariantCulture);											}
+				else if (toks[0] == "thrustSpinUp")					{ m_thrustSpinUp = float.Parse(toks[1], CultureInfo.InvariantCulture);											}
+				else if (toks[0] == "maxForwardSpeed")				{ m_maxForwardThrust = float.Parse(toks[1], CultureInfo.InvariantCulture);										}
+				else if (toks[0] == "lateralDrag")					{ m_lateralDrag = float.Parse(toks[1], CultureInfo.InvariantCulture);											}
+				else if (toks[0] == "verticalDrag")					{ m_verticalDrag = float.Parse(toks[1], CultureInfo.InvariantCulture);										}
+				else if (toks[0] == "followCamDistance")			{ m_followCamDistance = float.Parse(toks[1], CultureInfo.InvariantCulture);									}
+				else if (toks[0] == "followCamHeight")				{ m_followCamHeight = float.Parse(toks[1], CultureInfo.InvariantCulture);										}
+				else if (toks[0] == "followCamHeightDamping")		{ m_followCamHeightDamping = float.Parse(toks[1], CultureInfo.InvariantCulture);								}
+				else if (toks[0] == "followCamRotationDamping")		{ m_followCamRotationDamping = float.Parse(toks[1], CultureInfo.InvariantCulture);							}
+				else if (toks[0] == "followCamFOV")					{ m_followCamFOV = float.Parse(toks[1], CultureInfo.InvariantCulture);										}
 				else if (toks[0] == "groundEffectFadeOff")			{ m_groundEffectFadeOff =  ParseFCurve(toks[1]);								}
 				else if (toks[0] == "steerVelocityFadeOff")			{ m_steerLinVelFadeOff = ParseFCurve(toks[1]);									}
 				else if (toks[0] == "steerAngVelFadeOff")			{ m_steerAngVelFadeOff = ParseFCurve(toks[1]);									}
@@ -2569,21 +2570,21 @@ public partial class WipeoutPhysics : MonoBehaviour
 				else if (toks[0] == "steerAngVelSpinDown")			{ m_steerAngVelSpinDown = ParseFCurve(toks[1]);									}
 				else if (toks[0] == "steerLinVelSpinUp")			{ m_steerLinVelSpinUp = ParseFCurve(toks[1]);									}
 				else if (toks[0] == "steerLinVelSpinDown")			{ m_steerLinVelSpinDown = ParseFCurve(toks[1]);									}
-				else if (toks[0] == "lateralPushBack")				{ m_lateralPushBack = float.Parse(toks[1]);										}
-				else if (toks[0] == "lateralSteerBack")				{ m_lateralSteerBack = float.Parse(toks[1]);									}
-				else if (toks[0] == "lateralRollBack")				{ m_lateralRollBack = float.Parse(toks[1]);										}
-				else if (toks[0] == "maxAngularVelocity")			{ m_maxAngularVelocity = float.Parse(toks[1]);									}
-				else if (toks[0] == "liftDegreesLimit")				{ m_liftDegreesLimit = float.Parse(toks[1]);									}
-				else if (toks[0] == "liftAmount")					{ m_liftAmount = float.Parse(toks[1]);											}
-				else if (toks[0] == "noseMustDip_HeightAboveGround")				{ m_noseMustDip_HeightAboveGround = float.Parse(toks[1]);						}
-				else if (toks[0] == "noseMustDip_ForwDotGravityCompare")			{ m_noseMustDip_ForwDotGravityCompare = float.Parse(toks[1]);					}
-				else if (toks[0] == "noseMustDip_LinearForce")		{ m_noseMustDip_LinearForce = float.Parse(toks[1]);								}
-				else if (toks[0] == "noseMustDip_TorqueForce")		{ m_noseMustDip_TorqueForce = float.Parse(toks[1]);								}
+				else if (toks[0] == "lateralPushBack")				{ m_lateralPushBack = float.Parse(toks[1], CultureInfo.InvariantCulture);										}
+				else if (toks[0] == "lateralSteerBack")				{ m_lateralSteerBack = float.Parse(toks[1], CultureInfo.InvariantCulture);									}
+				else if (toks[0] == "lateralRollBack")				{ m_lateralRollBack = float.Parse(toks[1], CultureInfo.InvariantCulture);										}
+				else if (toks[0] == "maxAngularVelocity")			{ m_maxAngularVelocity = float.Parse(toks[1], CultureInfo.InvariantCulture);									}
+				else if (toks[0] == "liftDegreesLimit")				{ m_liftDegreesLimit = float.Parse(toks[1], CultureInfo.InvariantCulture);									}
+				else if (toks[0] == "liftAmount")					{ m_liftAmount = float.Parse(toks[1], CultureInfo.InvariantCulture);											}
+				else if (toks[0] == "noseMustDip_HeightAboveGround")				{ m_noseMustDip_HeightAboveGround = float.Parse(toks[1], CultureInfo.InvariantCulture);						}
+				else if (toks[0] == "noseMustDip_ForwDotGravityCompare")			{ m_noseMustDip_ForwDotGravityCompare = float.Parse(toks[1], CultureInfo.InvariantCulture);					}
+				else if (toks[0] == "noseMustDip_LinearForce")		{ m_noseMustDip_LinearForce = float.Parse(toks[1], CultureInfo.InvariantCulture);								}
+				else if (toks[0] == "noseMustDip_TorqueForce")		{ m_noseMustDip_TorqueForce = float.Parse(toks[1], CultureInfo.InvariantCulture);								}
 				else if (toks[0] == "preferedVehicleShell")			{ m_preferedVehicleShell = (UnlockDB.UnlockableID)int.Parse(toks[1]);			}
 				else if (toks[0] == "m_aiLookAhead")				{ m_aiLookAhead = int.Parse(toks[1]);											}
-				else if (toks[0] == "m_aiPos_P")					{ m_aiPos_P = float.Parse(toks[1]);												}
-				else if (toks[0] == "m_aiAngVel_D")					{ m_aiAngVel_D = float.Parse(toks[1]);											}
-				else if (toks[0] == "m_aiLinVel_D")					{ m_aiLinVel_D = float.Parse(toks[1]);											}
+				else if (toks[0] == "m_aiPos_P")					{ m_aiPos_P = float.Parse(toks[1], CultureInfo.InvariantCulture);												}
+				else if (toks[0] == "m_aiAngVel_D")					{ m_aiAngVel_D = float.Parse(toks[1], CultureInfo.InvariantCulture);											}
+				else if (toks[0] == "m_aiLinVel_D")					{ m_aiLinVel_D = float.Parse(toks[1], CultureInfo.InvariantCulture);											}
 			}
 		}
 
@@ -2737,11 +2738,11 @@ public partial class WipeoutPhysics : MonoBehaviour
 				Keyframe kf;
 
 				kf = new Keyframe();
-				kf.inTangent = float.Parse(stoks[0]);
-				kf.outTangent = float.Parse(stoks[1]);
+				kf.inTangent = float.Parse(stoks[0], CultureInfo.InvariantCulture);
+				kf.outTangent = float.Parse(stoks[1], CultureInfo.InvariantCulture);
 				kf.tangentMode = int.Parse(stoks[2]);
-				kf.time = float.Parse(stoks[3]);
-				kf.value = float.Parse(stoks[4]);
+				kf.time = float.Parse(stoks[3], CultureInfo.InvariantCulture);
+				kf.value = float.Parse(stoks[4], CultureInfo.InvariantCulture);
 				keys.Add(kf);
 			}
 			return new AnimationCurve(keys.ToArray());
