@@ -498,6 +498,7 @@ public partial class WipeoutPhysics : MonoBehaviour
 		else
 		{
 			Debug.Log("Unable to find game object " + name);
+			return new JoystickData_Idle();
 		}
 		return joystick;
 	}
@@ -789,7 +790,7 @@ public partial class WipeoutPhysics : MonoBehaviour
 			}
 			m_followCameraCmp = go.GetComponent<Camera>();
 		}
-		return m_followCamera.gameObject;
+		return m_followCamera != null ? m_followCamera.gameObject : null;
 	}
 
 	private void Update()
@@ -974,7 +975,7 @@ public partial class WipeoutPhysics : MonoBehaviour
 
 	void UpdateEngineGlow()
 	{
-		glowTimer += Time.fixedDeltaTime * m_emitNormalPulseSpeed;
+		glowTimer += Time.deltaTime * m_emitNormalPulseSpeed;
 		if(glowTimer > glowTimerMax)
 		{
 			glowTimer = 0.0f;
@@ -986,8 +987,8 @@ public partial class WipeoutPhysics : MonoBehaviour
 
 		Color cNormal = Color.Lerp(m_emitNormalHigh, m_emitNormalLow, (Mathf.Sin(t) * 0.5f) + 0.5f) * (1.0f - boostScale);
 		Color cTemp = Color.Lerp (cNormal,m_emitTurbo, boostScale);
-		m_hitWall = Mathf.Clamp (m_hitWall - Time.fixedDeltaTime, 0.0f, 2.0f);
-		m_hitWeapon = Mathf.Clamp (m_hitWeapon - Time.fixedDeltaTime, 0.0f, 2.0f);
+		m_hitWall = Mathf.Clamp (m_hitWall - Time.deltaTime, 0.0f, 2.0f);
+		m_hitWeapon = Mathf.Clamp (m_hitWeapon - Time.deltaTime, 0.0f, 2.0f);
 
 		cTemp = Color.Lerp(cTemp, m_emitHitWall, m_hitWall);
 		cTemp = Color.Lerp(cTemp, m_emitHitWeapon, m_hitWeapon);
@@ -1172,7 +1173,7 @@ public partial class WipeoutPhysics : MonoBehaviour
 		if(PersistentData.m_frontEndAssistLevel > 0.0f && !m_racerData.m_isAIControlled && m_racerData.m_isPlayer && RaceController.m_globalController.IsRacing())
 		{
 			ApplyAssistForces();
-		}else if(RaceController.m_globalController.IsOnStartGrid())
+		}else if(RaceController.m_globalController.IsOnStartGrid() && m_startGridNode != null)
 		{
 			//snap to any wonk, rotational or positional updates
 			Vector3 pos = new Vector3(m_startGridNode.position.x,transform.position.y,m_startGridNode.position.z);
@@ -1500,7 +1501,7 @@ public partial class WipeoutPhysics : MonoBehaviour
 		if (lookAheadDot > 0.1f) //forward
 		{
 			float thrust = Mathf.Abs(lookAheadDotSide) > 0.3f ? 0.5f : 1.0f;	//If we are arcing a lot, do not use so much fwd
-			m_currentInput.m_rightJoystick.SetYRate(lookAheadDot * thrust);
+			m_currentInput.m_rightJoystick.SetYRate(lookAheadDot * thrust * throttleMul);
 		}
 		else
 		{
@@ -2102,6 +2103,7 @@ public partial class WipeoutPhysics : MonoBehaviour
 
 		if (bang.Count > 0)
 		{
+			intensity = 0.0f;
 			foreach (float s in bang)
 				intensity += s;
 
@@ -2899,6 +2901,7 @@ public partial class WipeoutPhysics : MonoBehaviour
 					if (position.x >= -1.0f && position.x <= 1.0f && position.y >= -1.0f && position.y <= 1.0f)
 					{
 						fingerId = t.fingerId;
+						m_currentTouch = t;
 						isFingerDown = true;
 						GetTouchPosition();
 					}
