@@ -80,7 +80,7 @@ public class SpeedUpPad : MonoBehaviour
     {
         if (m_timeout > 0.0f)
         {
-            m_timeout -= Time.fixedDeltaTime;
+            m_timeout -= Time.deltaTime;
             
             if (m_timeout <= 0.0f)
             {              
