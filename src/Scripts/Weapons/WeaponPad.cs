@@ -80,7 +80,7 @@ public class WeaponPad : MonoBehaviour
     {      
         if (m_activated && m_timeout > 0.0f)
         {
-            m_timeout -= Time.fixedDeltaTime;            
+            m_timeout -= Time.deltaTime;            
             if (m_timeout <= 0.0f)
             {
                 m_meshRenderer.sharedMaterial = m_activeMaterial;
