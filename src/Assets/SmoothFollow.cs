@@ -119,7 +119,10 @@ public class SmoothFollow : MonoBehaviour
             StopPlayback.Now("The smoothFollow Target is not set. You need at least one player in the scene", this);
             WipeoutPhysics[] participants = FindObjectsOfType<WipeoutPhysics>();
             if (participants != null && participants.Length > 0)
+            {
                 m_smoothFollowTarget = participants[0].transform; //Get first player
+                m_shipRigidBody = participants[0].GetComponent<Rigidbody>();
+            }
             return;
         }
 
