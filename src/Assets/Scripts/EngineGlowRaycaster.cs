@@ -32,7 +32,7 @@ public class EngineGlowRaycaster : MonoBehaviour
     void Start()
     {
         m_meshRenderer = m_quad.GetComponent<MeshRenderer>();
-        m_meshRenderer.material = Instantiate(m_meshRenderer.material) as Material;
+        m_meshRenderer.material = Instantiate(m_meshRenderer.sharedMaterial) as Material;
         m_meshRenderer.material.renderQueue = m_layerOverlay - 10;
         m_collLayerMask = 1 << LayerMask.NameToLayer("Track_Layer");
 
