@@ -96,8 +96,9 @@ public class ReplayCamera : MonoBehaviour {
 	        normalizedDistance = Vector3.Dot(m_currentTrackedPlayer.transform.position - transform.position, transform.forward);
 	        Vector3 sizeHalf = m_collider.bounds.extents;
 	        Vector3 size = m_collider.bounds.size;
+	        Vector3 along = new Vector3(Mathf.Abs(transform.forward.x), Mathf.Abs(transform.forward.y), Mathf.Abs(transform.forward.z));
 	
-	        normalizedDistance = (normalizedDistance + sizeHalf.x) / size.x;
+	        normalizedDistance = (normalizedDistance + Vector3.Dot(sizeHalf, along)) / Vector3.Dot(size, along);
 		}
         // ------------------------------------------------------------------------------------
         /* determine position */
