@@ -395,7 +395,7 @@ namespace Game.Tests
 			Assert.InRange(thrustBar.GetFloat("_ColorMask"), 0.9f, 1f);
 			Assert.InRange(speedBar.GetFloat("_ColorMask"), 0.5f, 1.5f);
 			Program.WaitUntil(() => !flare.IsActive(), 5f, "the flare's end");
-			Assert.True(boosted.Physics.m_speedUpAccelerationDuration <= 0f);
+			Assert.True(boosted.Physics.m_speedUpAccelerationDuration <= 1e-5f);	// but for the float residue of its count-down
 		}
 
 		[Fact]

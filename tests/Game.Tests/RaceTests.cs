@@ -138,6 +138,9 @@ namespace Game.Tests
 			Assert.Same(rc.GetPlayer1(), racers[3]);
 			Assert.Equal("Ace", racers[3].m_racerName);
 			Assert.StartsWith("HoverCar_A_Diffuse_Liv03", Lod(racers[3]));
+			// The last start spline is the last grid slot's own.
+			AISplineData splines = UnityEngine.Object.FindObjectOfType<AISplineData>();
+			Assert.True(splines.GetStartSpline(racers[3].transform.position, splines.m_startSplines.Length).IsSpline(splines.m_startSplines.Last()));
 			Assert.Equal("Devastator", racers[0].m_racerName);
 			Assert.StartsWith("HoverCar_B_", racers[0].name);
 			Assert.StartsWith("HoverCar_B_Diffuse_Liv00", Lod(racers[0]));
@@ -271,8 +274,14 @@ namespace Game.Tests
 			RaceController rc = StartLevel(Mode.RACE, true, 3, FourRacers());
 			// The leading rival's target time is easy, the others' impossible: it is held back, they are pushed on.
 			PersistentData.m_timeDifficulty = new float[] { 1000f, 1f, 1f };
-			WaitForGo(rc);
 			RacerData[] rivals = rc.GetRacers().Where(r => !r.m_isPlayer).ToArray();
+			// They start slower the further back on the grid, and faster in a harder race.
+			float[] start = rivals.OrderBy(r => r.m_startPosition).Select(r => r.Physics.m_maxForwardThrustBaseValue).ToArray();
+			Assert.True(start[0] > start[1] && start[1] > start[2], string.Join(", ", start));
+			MethodInfo speed = typeof(RaceConfigurer).GetMethod("GetInitialSpeedForCompetitor", Private);
+			Func<float, float> firstAt = difficulty => (float)speed.Invoke(UnityEngine.Object.FindObjectOfType<RaceConfigurer>(), new object[] { 1, 4, 36f, difficulty });
+			Assert.True(firstAt(1f) > firstAt(0f));
+			WaitForGo(rc);
 			float fastest = rc.GetPlayer1().Physics.m_maxForwardThrustBaseValue * 6f / 5f;
 			Dictionary<RacerData, HashSet<bool>> onRight = rivals.ToDictionary(r => r, r => new HashSet<bool>());
 			for (int f = 0; f < 30 * 9; f++)
@@ -294,8 +303,9 @@ namespace Game.Tests
 			Assert.Contains(rivals, r => r.Physics.m_maxForwardThrustBaseValue == fastest);
 
 			// Closing fast on a slower ship: the avoidance table's answer for their lines, the track and the overtaking
-			// allowed; far behind, too close, or slower, not the table. Half a lap from the third rival.
-			RacerData chaser = rivals[0], slow = rivals[1];
+			// allowed; far behind, too close, or slower, not the table. Half a lap from the third rival. The slow ship
+			// is the earlier on the grid, so it is stepped first and the chaser reads its line as it is after the step.
+			RacerData chaser = rivals[1], slow = rivals[0];
 			float a = Angle(rivals[2].transform.position) + Mathf.PI;
 			FieldInfo avoid = typeof(WipeoutPhysics).GetField("m_avoid", Private);
 			Resp[] table = (Resp[])typeof(WipeoutPhysics).GetField("m_avoidanceTable", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
@@ -640,11 +650,14 @@ namespace Game.Tests
 			FuzzyPilot.SetResponse(body, ahead, Vector3.zero, -0.5f, 1f, 0.4f);
 			FuzzyPilot.Response r = FuzzyPilot.GetResponse(body, new Vector3(1f, 0f, 50f), new Vector3(0.5f, 0f, 0f));
 			Assert.Equal(new[] { -0.5f, 1f, 0.2f, 0.2f }, new[] { r.Steer, r.Thrust, r.LBrake, r.RBrake }.Select(v => (float)Math.Round(v, 1)));
-			// Other buckets: target to the left; ship sliding; ship turned round (the target behind).
+			// Other buckets: target to the left; ship sliding; ship yawing; ship turned round (the target behind).
 			Assert.Equal(0f, FuzzyPilot.GetResponse(body, new Vector3(-5f, 0f, 20f), Vector3.zero).Thrust);
 			body.velocity = new Vector3(2f, 0f, 0f);
 			Assert.Equal(0f, FuzzyPilot.GetResponse(body, ahead, Vector3.zero).Thrust);
 			body.velocity = Vector3.zero;
+			body.angularVelocity = new Vector3(0f, 3f, 0f);
+			Assert.Equal(0f, FuzzyPilot.GetResponse(body, ahead, Vector3.zero).Thrust);
+			body.angularVelocity = Vector3.zero;
 			ship.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
 			Assert.Equal(0f, FuzzyPilot.GetResponse(body, ahead, Vector3.zero).Thrust);
 
@@ -744,6 +757,11 @@ namespace Game.Tests
 			Assert.Equal(0, open.SegmentForwardFromPoint(new Vector3(1f, 0f, -2f), 150, 1, out ok));
 			Assert.True(ok);
 			Assert.Equal(160, open.SegmentForwardFromPoint(new Vector3(1f, 0f, 802.5f), 150, 1, out ok));
+			// One behind the first segment: the last on a closed spline, the first on an open one.
+			Vector3 p, f;
+			closed.GetPosAndFwd(-1, out p, out f);
+			Assert.Equal(closed.m_segPos[199], p);
+			Assert.Equal(open.m_segPos[0], open.GetPos(-1));
 		}
 	}
 }

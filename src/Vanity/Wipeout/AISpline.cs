@@ -74,11 +74,11 @@ public class AISpline
 		{
 			if(m_isClosed)
 			{
-				i=i%m_segPos.Length;
+				i=((i%m_segPos.Length)+m_segPos.Length)%m_segPos.Length;
 			}
 			else
 			{
-				i=m_segPos.Length-1;
+				i=(i<0)?0:m_segPos.Length-1;
 			}
 		}
 
@@ -91,11 +91,11 @@ public class AISpline
 		{
 			if(m_isClosed)
 			{
-				i=i%m_segFwd.Length;
+				i=((i%m_segFwd.Length)+m_segFwd.Length)%m_segFwd.Length;
 			}
 			else
 			{
-				i=m_segFwd.Length-1;
+				i=(i<0)?0:m_segFwd.Length-1;
 			}
 		}
 	
@@ -108,11 +108,11 @@ public class AISpline
 		{
 			if(m_isClosed)
 			{
-				i=i%m_segFwd.Length;
+				i=((i%m_segFwd.Length)+m_segFwd.Length)%m_segFwd.Length;
 			}
 			else
 			{
-				i=m_segFwd.Length-1;
+				i=(i<0)?0:m_segFwd.Length-1;
 			}
 		}
 
@@ -126,11 +126,11 @@ public class AISpline
 		{
 			if(m_isClosed)
 			{
-				i=i%m_segFwd.Length;
+				i=((i%m_segFwd.Length)+m_segFwd.Length)%m_segFwd.Length;
 			}
 			else
 			{
-				i=m_segFwd.Length-1;
+				i=(i<0)?0:m_segFwd.Length-1;
 			}
 		}
 
@@ -151,11 +151,11 @@ public class AISpline
 		{
 			if(m_isClosed)
 			{
-				i=i%m_segFwd.Length;
+				i=((i%m_segFwd.Length)+m_segFwd.Length)%m_segFwd.Length;
 			}
 			else
 			{
-				i=m_segFwd.Length-1;
+				i=(i<0)?0:m_segFwd.Length-1;
 			}
 		}
 
@@ -193,7 +193,7 @@ public class AISpline
 		
 		if(m_isClosed)
 		{
-			int li=i%m_lights.Length;
+			int li=((i%m_lights.Length)+m_lights.Length)%m_lights.Length;
 			return m_lights[li];
 		}
 		else

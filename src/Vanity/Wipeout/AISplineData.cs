@@ -184,7 +184,7 @@ public class AISplineData : MonoBehaviour
 			float dotPrev=Vector3.Dot(d,f);
 			if(dotPrev<0.0f && d.sqrMagnitude<225.0f)
 			{
-				dtFragment=d.magnitude/(pos-prevPos).magnitude;
+				dtFragment=-dotPrev/(dotCur-dotPrev);
 				return true;
 			}
 		}
@@ -219,7 +219,7 @@ public class AISplineData : MonoBehaviour
 
 	public AISplineCursor GetStartSpline(Vector3 pos, int gridPos)
 	{
-		return new AISplineCursor(m_startSplines[gridPos-1],m_startSplines[gridPos].SegmentFromPoint(pos));
+		return new AISplineCursor(m_startSplines[gridPos-1],m_startSplines[gridPos-1].SegmentFromPoint(pos));
 	}
 
 	void Update () 

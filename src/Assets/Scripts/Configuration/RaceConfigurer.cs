@@ -221,16 +221,16 @@ public class RaceConfigurer : MonoBehaviour
 	// Generates a speed for the competitor from their order in the race and the difficulty.
 	private float GetInitialSpeedForCompetitor(int ai, int numCompetitors, float maxForwardThrust, float difficulty)
 	{
-		float easyMin = maxForwardThrust * 1.7f;
-		float easyMax = maxForwardThrust * 1.1f;
+		float easyMin = maxForwardThrust * 1.2f;
+		float easyMax = maxForwardThrust * 0.8f;
 
 		float hardMin = maxForwardThrust * 1.7f;
 		float hardMax = maxForwardThrust * 1.1f;
 
 		// Go between "easy" and "hard" using the difficulty control, then between min and max speed.
-		float minSpeed = Mathf.Lerp(hardMin, easyMin, difficulty);
-		float maxSpeed = Mathf.Lerp(hardMax, easyMax, difficulty);
+		float minSpeed = Mathf.Lerp(easyMin, hardMin, difficulty);
+		float maxSpeed = Mathf.Lerp(easyMax, hardMax, difficulty);
 
-		return Mathf.Lerp(minSpeed, maxSpeed, ((float)ai / (float)numCompetitors) - 1.0f);
+		return Mathf.Lerp(minSpeed, maxSpeed, (float)ai / ((float)numCompetitors - 1.0f));
 	}
 }

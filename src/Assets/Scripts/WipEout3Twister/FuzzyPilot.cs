@@ -239,23 +239,23 @@ public class FuzzyPilot
 
         bigger = 1f;
         biggest = 2f;
-        if (pa.x < -biggest)
+        if (pa.y < -biggest)
         {
             result.pay = 0;
         }
-        else if (pa.x < -bigger)
+        else if (pa.y < -bigger)
         {
             result.pay = 1;
         }
-        else if (pa.x < bigger)
+        else if (pa.y < bigger)
         {
             result.pay = 2;
         }
-        else if (pa.x < biggest)
+        else if (pa.y < biggest)
         {
             result.pay = 3;
         }
-        else if (pa.x >= biggest)
+        else if (pa.y >= biggest)
         {
             result.pay = 4;
         }
