@@ -364,10 +364,12 @@ namespace Game.Tests
 			Assert.Equal(follow.m_explosionFrequency, (float)Field(follow, "m_shakeFrequency"));
 			Assert.True((float)Field(follow, "m_shakeTimer") >= 0f);
 
-			// A missile at a rival racing 30 m ahead in the lane catches it, steers into it and hits: hit glow, top thrust lowered.
+			// A missile at a rival racing 20 m ahead at a front-runner's pace catches it, steers into it and hits: hit glow, top
+			// thrust lowered.
 			TestGame.Seconds(1f);
-			Place(player, 0f, -3f, 55f);
-			Place(c, 30f, -3f, 55f);
+			Place(player, 0f, 0f, 55f);
+			Place(c, 20f, 0f, 55f);
+			c.Physics.m_maxForwardThrustBaseValue = c.Physics.m_maxForwardThrust = 61.2f;
 			c.SetRaceMode();
 			player.EnableWeaponSlot(WeaponPad.Mode.Offensive);
 			Program.Step(2);
