@@ -100,12 +100,12 @@ public class RaceConfigurer : MonoBehaviour
 				if (m_competitors[i].m_ship != null)
 				{
 					shipObject = (GameObject)Instantiate(m_competitors[i].m_ship);
-					shipType = m_competitors[i].m_ship.name.ToString();
+					shipType = m_competitors[i].m_ship.name;
 				}
 				else
 				{
 					shipObject = FrontEndController.LoadGameObjectResource("VEHICLES/Physics/" + competitorToSpawn.m_vehicleShell);
-					shipType = competitorToSpawn.m_vehicleShell.ToString();
+					shipType = competitorToSpawn.m_vehicleShell;
 				}			
 			}
 
@@ -231,6 +231,6 @@ public class RaceConfigurer : MonoBehaviour
 		float minSpeed = Mathf.Lerp(easyMin, hardMin, difficulty);
 		float maxSpeed = Mathf.Lerp(easyMax, hardMax, difficulty);
 
-		return Mathf.Lerp(minSpeed, maxSpeed, (float)ai / ((float)numCompetitors - 1.0f));
+		return Mathf.Lerp(minSpeed, maxSpeed, (float)ai / (numCompetitors - 1.0f));
 	}
 }
