@@ -19,10 +19,10 @@ public class FuzzyPilot
         private byte m_lbrake; // same as throttle
         private byte m_rbrake; // same as throttle
 
-        public float Steer { get { return (float)m_steer / (float)127; } }
-        public float Thrust {get {return (float)m_thrust / (float)256;}}
-        public float RBrake {get {return (float)m_rbrake / (float)256;}}
-        public float LBrake {get {return (float)m_lbrake / (float)256;}}
+        public float Steer { get { return m_steer / 127f; } }
+        public float Thrust {get {return m_thrust / 256f;}}
+        public float RBrake {get {return m_rbrake / 256f;}}
+        public float LBrake {get {return m_lbrake / 256f;}}
        
         public void Set(float steer, float throttle, float brake)
         {
