@@ -622,7 +622,7 @@ public class TournamentController : EventTrigger
         PersistentData.m_frontEndSubGameMode = m_selectedEvent.m_gameSubName;   
         PersistentData.m_frontEndNumLaps = m_selectedEvent.m_numLaps;   
         PersistentData.m_frontEndAIAggression = m_selectedEvent.m_aiDifficulty * PersistentData.GetPlayerPrefs_GlobalDifficulty(); 
-        PersistentData.m_frontEndAssistLevel = 0.5f;        
+        PersistentData.m_frontEndAssistLevel = FrontEndController.m_assistLevelOfficial;        
         PersistentData.m_tournamentForcedWeapon = m_selectedEvent.m_forcedWeapon;       
         PersistentData.m_vehicleWeapons = m_selectedEvent.m_forcedWeapon;           
         PersistentData.m_frontEndAllowWeaponSelect = m_selectedEvent.m_weaponSelectAvailable;    

@@ -432,7 +432,7 @@ public class FrontEndController : MonoBehaviour {
 			PersistentData.m_frontEndGameMode = CompletionEvent.GameMode.COMBAT_RACE;
 			PersistentData.m_frontEndAllowWeaponSelect = true;
 			PersistentData.m_frontEndAIAggression = PersistentData.GetPlayerPrefs_GlobalDifficulty();
-			PersistentData.m_frontEndAssistLevel = 0.5f;
+			PersistentData.m_frontEndAssistLevel = m_assistLevelOfficial;
 			FrontEndHistory.m_instance.FEHNext ("Q");
 		} else if (PersistentData.m_uiMode == "options") {
 			FrontEndHistory.m_instance.FEHNext("O");
