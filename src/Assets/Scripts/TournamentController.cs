@@ -578,7 +578,7 @@ public class TournamentController : EventTrigger
     IEnumerator MoveToSelection()                           
     {
         Vector3 startPos = m_cameraPosition;              
-        Vector3 m_endPos = m_selection.transform.position;      
+        Vector3 endPos = m_selection.transform.position;      
         float startTime = Time.time;                            
         float currTime = startTime;                             
         m_dragFingerCurrentVelocity = Vector2.zero;             
@@ -586,7 +586,7 @@ public class TournamentController : EventTrigger
         while ((currTime - startTime) < 0.25f)                  
         {
             float lerp = Mathf.Clamp01((currTime - startTime) / 0.25f); 
-            m_cameraPosition = Vector3.Lerp(startPos, m_endPos, Mathf.SmoothStep(0.0f, 1.0f, lerp)); 
+            m_cameraPosition = Vector3.Lerp(startPos, endPos, Mathf.SmoothStep(0.0f, 1.0f, lerp)); 
             yield return null;                                  
             currTime = Time.time;                               
         }
