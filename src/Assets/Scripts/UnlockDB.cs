@@ -382,7 +382,7 @@ public class UnlockDB
     /// </summary>
     public static int GetUnlockTypeById(UnlockableID id)
     {
-        return ((int)id & (int)m_unlockableType_Mask);
+        return ((int)id & m_unlockableType_Mask);
     }
 
     /// <summary>
