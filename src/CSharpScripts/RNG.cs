@@ -144,7 +144,7 @@ public class RNG {
 			bytes[i] ^= GetNextByte();
 		}
 
-		String ret = System.Text.Encoding.ASCII.GetString(bytes, 0, (int)length);
+		String ret = System.Text.Encoding.ASCII.GetString(bytes, 0, length);
 		Debug.Log("RNG unscrambled [" + ret + "]");
 		return ret;
 	}
