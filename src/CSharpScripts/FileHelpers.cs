@@ -92,9 +92,8 @@ public class FileHelpers
 
 		values = r.Split(',');
 
-		foreach (var value_ in values)
+		foreach (var value in values)
 		{
-			var value = value_;
 			if (withinStringToken)
 			{
 				if (value.EndsWith("\""))
