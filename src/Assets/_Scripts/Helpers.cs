@@ -36,8 +36,7 @@ public static class Helpers
 	{
 		Vector3 center = (max + min) * 0.5f;
 		// create the bounds
-		Bounds bounds = new Bounds(center, max - min);
-		return bounds;
+		return new Bounds(center, max - min);
 	}
 
 }
