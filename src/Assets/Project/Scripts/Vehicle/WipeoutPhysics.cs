@@ -1632,8 +1632,7 @@ public partial class WipeoutPhysics : MonoBehaviour
 		if (m_currentInput == m_idleControlledInput)
 			return false;
 
-		bool ret = Input.GetKey(c);
-		return ret;
+		return Input.GetKey(c);
 	}
 
 	//As above, but needed for WeaponFire.
@@ -1645,8 +1644,7 @@ public partial class WipeoutPhysics : MonoBehaviour
 		if (m_currentInput == m_idleControlledInput)
 			return false;
 
-		bool ret = Input.GetKeyDown(c);
-		return ret;
+		return Input.GetKeyDown(c);
 	}
 
 	Vector2 CombineJoysticks(JoystickData lj, JoystickData rj)
@@ -2706,8 +2704,7 @@ public partial class WipeoutPhysics : MonoBehaviour
 				keys.Add(kf);
 			}
 
-			AnimationCurve dst = new AnimationCurve(keys.ToArray());
-			return dst;
+			return new AnimationCurve(keys.ToArray());
 		}
 
 		public static string PrintFCurve(AnimationCurve src)
