@@ -1236,15 +1236,15 @@ public partial class WipeoutPhysics : MonoBehaviour
 
 
 		//positionCorrection
-		Vector3 targetPos,unused;
-		targetPos = m_racerData.m_currentAISpline.GetPositionAndRight(out unused);
+		Vector3 targetPos,right;
+		targetPos = m_racerData.m_currentAISpline.GetPositionAndRight(out right);
 		if(m_isPressingLeft)
 		{
-			targetPos-= unused*1.0f;
+			targetPos-= right*1.0f;
 		}
 		if(m_isPressingRight)
 		{
-			targetPos+= unused*1.0f;	
+			targetPos+= right*1.0f;	
 		}
 
 		Vector3 offset = targetPos-transform.position;
