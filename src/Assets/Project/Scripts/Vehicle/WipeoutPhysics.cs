@@ -1227,9 +1227,9 @@ public partial class WipeoutPhysics : MonoBehaviour
 		m_splineData.MoveToClosestSpline(m_racerData.m_currentAISpline, transform.position);
 		
 		//SkyhookCorrection
-		Vector3 fwdAhead,posAhead;
+		Vector3 fwdAhead,rightAhead;
 		const int skyLookAhead = 10;
-		m_racerData.m_currentAISpline.LookAhead(skyLookAhead, out posAhead, out fwdAhead, m_splineData.m_raceSplines[0], m_splineData.m_startSplinesJoinLeft);//lookAhead & interpolate
+		m_racerData.m_currentAISpline.LookAhead(skyLookAhead, out rightAhead, out fwdAhead, m_splineData.m_raceSplines[0], m_splineData.m_startSplinesJoinLeft);//lookAhead & interpolate
 
 		Vector3 cross = Vector3.Cross(transform.forward,fwdAhead);
 		m_rigidBody.AddTorque(cross * (10.0f * Time.fixedDeltaTime) * PersistentData.m_frontEndAssistLevel, ForceMode.VelocityChange);
