@@ -1348,8 +1348,8 @@ public partial class WipeoutPhysics : MonoBehaviour
 
         m_racerData.ComputeCurrentRacingLinePos(m_rigidBody.position);
 
-        Vector3 fwd, pos;
-		Vector3 closestShipPos = m_racerData.m_currentAISpline.LookAhead(GetCurrentLookAhead(), out pos, out fwd, m_splineData.m_raceSplines[0], m_splineData.m_startSplinesJoinLeft);
+        Vector3 fwd, right;
+		Vector3 closestShipPos = m_racerData.m_currentAISpline.LookAhead(GetCurrentLookAhead(), out right, out fwd, m_splineData.m_raceSplines[0], m_splineData.m_startSplinesJoinLeft);
 
         //if you have slowed down for some reason stop doing funky stuff
         if (m_goLimpTimer > 0.0f)
@@ -1383,7 +1383,7 @@ public partial class WipeoutPhysics : MonoBehaviour
 				}
 				else
 				{
-					m_avoid = DoAvoidance(ref closestShipPos, ref fwd, ref pos, out closestShipAhead);
+					m_avoid = DoAvoidance(ref closestShipPos, ref fwd, ref right, out closestShipAhead);
 				}
 
 				bool blockLeft = (cb[(int)CollisionTrigger.Left] > 0);
@@ -1396,7 +1396,7 @@ public partial class WipeoutPhysics : MonoBehaviour
 					case (OvertakeResponse.OvertakeLeft):			
 						{
 							if(!blockLeft)
-								AIBehaviour_Race(closestShipPos - pos*4.0f, 1.5f);
+								AIBehaviour_Race(closestShipPos - right*4.0f, 1.5f);
 							else
 								AIBehaviour_MatchSpeed(closestShipPos);
 						}
@@ -1404,7 +1404,7 @@ public partial class WipeoutPhysics : MonoBehaviour
 					case (OvertakeResponse.OvertakeRight):		
 						{
 							if(!blockRight)
-								AIBehaviour_Race(closestShipPos + pos*4.0f, 1.5f);
+								AIBehaviour_Race(closestShipPos + right*4.0f, 1.5f);
 							else
 								AIBehaviour_MatchSpeed(closestShipPos);
 						}
@@ -1413,11 +1413,11 @@ public partial class WipeoutPhysics : MonoBehaviour
 						{
 							if(blockLeft && !blockRight)
 							{
-								closestShipPos = closestShipPos + pos * 3.0f;
+								closestShipPos = closestShipPos + right * 3.0f;
 							}
 							else if(!blockLeft && blockRight)
 							{
-								closestShipPos = closestShipPos - pos * 3.0f;
+								closestShipPos = closestShipPos - right * 3.0f;
 							}
 			    				AIBehaviour_Race(closestShipPos, 1.0f);				
 						}
