@@ -1316,8 +1316,8 @@ public partial class WipeoutPhysics : MonoBehaviour
 
         m_racerData.ComputeCurrentRacingLinePos(m_rigidBody.position);
 
-		Vector3 fwd, pos;
-		Vector3 target = m_racerData.m_currentAISpline.LookAhead(GetCurrentLookAhead(), out pos, out fwd, m_splineData.m_raceSplines[0], m_splineData.m_startSplinesJoinLeft);
+		Vector3 fwd, right;
+		Vector3 target = m_racerData.m_currentAISpline.LookAhead(GetCurrentLookAhead(), out right, out fwd, m_splineData.m_raceSplines[0], m_splineData.m_startSplinesJoinLeft);
 		Vector3 dif = target - m_rigidBody.position;
 		m_rigidBody.AddForce(dif * 0.01f, ForceMode.VelocityChange);
 		
