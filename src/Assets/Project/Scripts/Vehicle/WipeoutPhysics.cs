@@ -1851,16 +1851,16 @@ public partial class WipeoutPhysics : MonoBehaviour
 		}
 
 		//------------------------------------------------- THRUST -------------------------------------------
-		float curTurnForce = 0.0f;
+		float targetThrust = 0.0f;
 		if (m_useDigitalThrottleInputs)
 		{
-			curTurnForce = 0.0f;
+			targetThrust = 0.0f;
 			if (m_currentInput.m_rightJoystick.IsFingerDown || m_currentInput.m_fireButton.IsFingerDown)
 			{
-				curTurnForce = m_maxForwardThrust;
+				targetThrust = m_maxForwardThrust;
 			}
 
-			m_thrustForce = (m_thrustSpinUp * curTurnForce) + ((1.0f - m_thrustSpinUp) * m_thrustForce);
+			m_thrustForce = (m_thrustSpinUp * targetThrust) + ((1.0f - m_thrustSpinUp) * m_thrustForce);
 		}
 		else
 		{
