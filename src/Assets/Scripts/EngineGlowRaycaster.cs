@@ -4,7 +4,7 @@ public class EngineGlowRaycaster : MonoBehaviour
 {
     const int m_layerBackground = 1000;
     const int m_layerGeometry = 2000;
-    const int m_layerAlphaTest = 2000 + 450;
+    const int m_layerAlphaTest = m_layerGeometry + 450;
     const int m_layerTransparent = 3000;
     const int m_layerOverlay = 4000;
 
