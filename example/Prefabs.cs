@@ -205,7 +205,8 @@ namespace Example
 		static GameObject Projectile<T>(string name, float radius, float startSpeed, float zOffset, string fireClip) where T : BaseWeapon
 		{
 			GameObject go = Go(name);
-			go.AddComponent<Rigidbody>();
+			// Light beside a ship (mass 1): what a hit does to a ship is the weapon's own rule (BaseWeapon.Explode), not a push.
+			go.AddComponent<Rigidbody>().mass = 0.001f;
 			SphereCollider c = go.AddComponent<SphereCollider>();
 			c.radius = radius;
 			T w = go.AddComponent<T>();
@@ -220,10 +221,12 @@ namespace Example
 		public static GameObject HeavyBullet() { return Projectile<Bullet>("HeavyBullet", 0.25f, 150f, 0.5f, "HeavyBulletFire"); }
 		// A slim missile (its light body turns quickly to the target) that leaves the mount a little faster than the
 		// ship; its air drag lets its thrust carry it well past a racing ship's top speed and bends its flight to its
-		// nose, and its angular drag keeps the nose from swinging past the target.
+		// nose, and its angular drag keeps the nose from swinging past the target. Its thrust and turn scale with its
+		// mass, which is heavier than a shell's and still light beside a ship.
 		public static GameObject Missile()
 		{
 			GameObject go = Projectile<Missile>("Missile", 0.15f, 30f, 1f, "MissileFire");
+			go.GetComponent<Rigidbody>().mass = 1f / 64f;
 			go.GetComponent<Rigidbody>().drag = 1.5f;
 			go.GetComponent<Rigidbody>().angularDrag = 3f;
 			return go;

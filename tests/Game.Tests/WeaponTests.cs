@@ -294,6 +294,39 @@ namespace Game.Tests
 			Assert.Empty(Active<HitEffect>("BulletHit"));
 		}
 
+		// A rival's autocannon shell striking a slow ship from the side: the hit rule, not a push.
+		[Fact]
+		public void ARivalsShellHittingASlowShipFromTheSideLeavesItsSpeed()
+		{
+			RaceController rc = Go();
+			RacerData player = rc.GetPlayer1();
+			RacerData rival = Grid(rc, 1);
+			HoldRivals(rc);
+			Hold(Grid(rc, 2), -50f, 3f);
+			Hold(Grid(rc, 3), -55f, -3f);
+			// The rival 12.8 m to the right of the ship, its guns turned on the ship's side: a shell's step lands just inside it.
+			Place(player, 100f, -4f, 8f);
+			Hold(rival, 100f, 8.8f);
+			Vector3 aim = player.transform.position - rival.transform.position;
+			aim.y = 0f;
+			rival.transform.rotation = Quaternion.LookRotation(aim, Vector3.up);
+			WipeoutPhysics physics = player.GetComponent<WipeoutPhysics>();
+			Rigidbody body = player.GetComponent<Rigidbody>();
+			float thrust = physics.m_maxForwardThrust;
+
+			AudioClip clip;
+			WeaponManager.m_globalWeaponManager.Fire(HeavyMachineGun, rival.GetComponentsInChildren<Collider>(), rival.transform.Find("WeaponPoint_Gun_R"), Vector3.zero, null, out clip, rival);
+			Vector3 before = body.velocity;
+			for (int i = 0; i < 15 && rival.m_targetsDamaged == 0; i++)
+			{
+				before = body.velocity;
+				Program.Step();
+			}
+			Assert.Equal(1, rival.m_targetsDamaged);
+			Assert.True((body.velocity - before).magnitude < 1f, before + " -> " + body.velocity);
+			Assert.True(physics.m_maxForwardThrust < thrust);
+		}
+
 		// ------------------------------------------------------------------ 4. targets and reticle, 3. missiles
 
 		[Fact]
