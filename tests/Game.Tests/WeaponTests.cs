@@ -302,8 +302,6 @@ namespace Game.Tests
 			RacerData player = rc.GetPlayer1();
 			RacerData rival = Grid(rc, 1);
 			HoldRivals(rc);
-			Hold(Grid(rc, 2), -50f, 3f);
-			Hold(Grid(rc, 3), -55f, -3f);
 			// The rival 12.8 m to the right of the ship, its guns turned on the ship's side: a shell's step lands just inside it.
 			Place(player, 100f, -4f, 8f);
 			Hold(rival, 100f, 8.8f);
